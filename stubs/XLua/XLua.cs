@@ -1,0 +1,191 @@
+// Stand-in for XLua, the third-party Lua binding: LuaEnv, LuaTable, LuaFunction, the attributes and
+// XLua.LuaDLL.Lua, written over the NuGet package MoonSharp, which runs the Lua code.
+using System;
+using System.Collections.Generic;
+using System.Linq.Expressions;
+using MoonSharp.Interpreter;
+using MoonSharp.Interpreter.Loaders;
+
+namespace XLua
+{
+    [AttributeUsage(AttributeTargets.All)] public class CSharpCallLuaAttribute : Attribute { }
+    public enum GenFlag { No = 0, GCOptimize = 1 }
+    [AttributeUsage(AttributeTargets.All)] public class LuaCallCSharpAttribute : Attribute { public LuaCallCSharpAttribute(GenFlag flag = GenFlag.No) { } }
+
+    public class LuaException : Exception { public LuaException(string message, Exception inner) : base(message, inner) { } }
+
+    public class LuaEnv : IDisposable
+    {
+        public delegate byte[] CustomLoader(ref string filepath);
+        internal static readonly Dictionary<IntPtr, KeyValuePair<Script, DynValue>> states = new Dictionary<IntPtr, KeyValuePair<Script, DynValue>>();
+        static int nextState;
+        internal readonly Script script;
+        readonly List<CustomLoader> loaders = new List<CustomLoader>();
+        readonly Dictionary<string, LuaDLL.lua_CSFunction> buildins = new Dictionary<string, LuaDLL.lua_CSFunction>();
+        bool disposed;
+        public LuaTable Global { get; private set; }
+
+        static LuaEnv() { UserData.RegistrationPolicy = MoonSharp.Interpreter.Interop.InteropRegistrationPolicy.Automatic; }
+
+        public LuaEnv()
+        {
+            script = new Script(CoreModules.Preset_Complete);
+            script.Options.ScriptLoader = new Loader(this);
+            script.Options.DebugPrint = s => UnityEngine.Debug.Log(s);
+            Global = new LuaTable(this, script.Globals);
+        }
+
+        public void AddLoader(CustomLoader loader) { loaders.Add(loader); }
+        public void AddBuildin(string name, LuaDLL.lua_CSFunction initer) { buildins[name] = initer; }
+
+        public object[] DoString(string chunk, string chunkName = "chunk", LuaTable env = null)
+        {
+            Check();
+            DynValue r = Run(() => script.DoString(chunk, env == null ? null : env.table, chunkName));
+            return ToObjects(r);
+        }
+        public void Tick() { Check(); }
+        public void FullGc() { Check(); GC.Collect(); }
+        public void Dispose() { disposed = true; }
+        internal void Check() { if (disposed) throw new InvalidOperationException("try to use a disposed LuaEnv"); }
+
+        internal static DynValue Run(Func<DynValue> f)
+        {
+            try { return f(); }
+            catch (InterpreterException e) { throw new LuaException(e.DecoratedMessage ?? e.Message, e); }
+        }
+        internal static object[] ToObjects(DynValue r)
+        {
+            if (r == null || r.IsVoid()) return new object[0];
+            if (r.Type == DataType.Tuple) { object[] a = new object[r.Tuple.Length]; for (int i = 0; i < a.Length; i++) a[i] = r.Tuple[i].ToObject(); return a; }
+            return new[] { r.ToObject() };
+        }
+
+        // require goes to the built-in modules first, then to the loaders that were added.
+        class Loader : ScriptLoaderBase
+        {
+            readonly LuaEnv env;
+            public Loader(LuaEnv env) { this.env = env; }
+            byte[] Find(string name)
+            {
+                foreach (CustomLoader l in env.loaders) { string n = name; byte[] b = l(ref n); if (b != null) return b; }
+                return null;
+            }
+            public override string ResolveModuleName(string modname, Table globalContext)
+            {
+                return env.buildins.ContainsKey(modname) || Find(modname) != null ? modname : null;
+            }
+            public override bool ScriptFileExists(string name) { return env.buildins.ContainsKey(name) || Find(name) != null; }
+            public override object LoadFile(string file, Table globalContext)
+            {
+                LuaDLL.lua_CSFunction b;
+                if (env.buildins.TryGetValue(file, out b))
+                {
+                    IntPtr L;
+                    lock (states) { L = new IntPtr(++nextState); states[L] = new KeyValuePair<Script, DynValue>(env.script, DynValue.Nil); }
+                    b(L);
+                    DynValue module;
+                    lock (states) { module = states[L].Value; states.Remove(L); }
+                    env.script.Globals["__buildin_" + file] = module;
+                    return "return __buildin_" + file;
+                }
+                byte[] bytes = Find(file);
+                return bytes == null ? null : System.Text.Encoding.UTF8.GetString(bytes);
+            }
+        }
+    }
+
+    public class LuaBase : IDisposable
+    {
+        protected readonly LuaEnv env;
+        internal LuaBase(LuaEnv env) { this.env = env; }
+        public virtual void Dispose() { }
+    }
+
+    public class LuaTable : LuaBase
+    {
+        internal readonly Table table;
+        internal LuaTable(LuaEnv env, Table table) : base(env) { this.table = table; }
+
+        public void Set<TKey, TValue>(TKey key, TValue value) { env.Check(); table[key] = value == null ? DynValue.Nil : DynValue.FromObject(env.script, value); }
+        public T Get<T>(string key) { env.Check(); return (T)Convert(env, table.Get(key), typeof(T)); }
+        public TValue Get<TKey, TValue>(TKey key) { env.Check(); return (TValue)Convert(env, table.Get(DynValue.FromObject(env.script, key)), typeof(TValue)); }
+        public int Length { get { return table.Length; } }
+
+        internal static object Convert(LuaEnv env, DynValue v, Type type)
+        {
+            if (v == null || v.IsNil()) return null;
+            if (type == typeof(LuaFunction)) return v.Type == DataType.Function ? new LuaFunction(env, v) : null;
+            if (type == typeof(LuaTable)) return v.Type == DataType.Table ? new LuaTable(env, v.Table) : null;
+            if (typeof(Delegate).IsAssignableFrom(type)) return v.Type == DataType.Function ? MakeDelegate(env, v, type) : null;
+            return v.ToObject(type);
+        }
+
+        // A delegate of the asked type whose body calls the Lua function and converts its first result.
+        static Delegate MakeDelegate(LuaEnv env, DynValue fn, Type type)
+        {
+            System.Reflection.MethodInfo invoke = type.GetMethod("Invoke");
+            List<ParameterExpression> ps = new List<ParameterExpression>();
+            foreach (System.Reflection.ParameterInfo p in invoke.GetParameters()) ps.Add(Expression.Parameter(p.ParameterType, p.Name));
+            LuaFunction f = new LuaFunction(env, fn);
+            Expression args = Expression.NewArrayInit(typeof(object), ps.ConvertAll(p => (Expression)Expression.Convert(p, typeof(object))));
+            Expression call = Expression.Call(Expression.Constant(f), typeof(LuaFunction).GetMethod("CallReturning", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic),
+                Expression.Constant(invoke.ReturnType, typeof(Type)), args);
+            Expression body = invoke.ReturnType == typeof(void) ? (Expression)call : Expression.Convert(call, invoke.ReturnType);
+            return Expression.Lambda(type, body, ps).Compile();
+        }
+    }
+
+    public class LuaFunction : LuaBase
+    {
+        readonly DynValue fn;
+        internal LuaFunction(LuaEnv env, DynValue fn) : base(env) { this.fn = fn; }
+        public object[] Call(params object[] args)
+        {
+            env.Check();
+            return LuaEnv.ToObjects(LuaEnv.Run(() => env.script.Call(fn, args ?? new object[0])));
+        }
+        internal object CallReturning(Type type, object[] args)
+        {
+            env.Check();
+            DynValue r = LuaEnv.Run(() => env.script.Call(fn, args));
+            if (type == typeof(void)) return null;
+            if (r.Type == DataType.Tuple) r = r.Tuple.Length > 0 ? r.Tuple[0] : DynValue.Nil;
+            return LuaTable.Convert(env, r, type);
+        }
+        public void Action<T>(T a) { Call(a); }
+    }
+}
+
+namespace XLua.LuaDLL
+{
+    public delegate int lua_CSFunction(IntPtr L);
+
+    public static class Lua
+    {
+        static void Return(IntPtr L, Func<Script, DynValue> make)
+        {
+            lock (LuaEnv.states) { Script s = LuaEnv.states[L].Key; LuaEnv.states[L] = new KeyValuePair<Script, DynValue>(s, make(s)); }
+        }
+
+        /// <summary>The cjson module: encode and decode, over MoonSharp's JSON converter.</summary>
+        public static int LoadCjson(IntPtr L)
+        {
+            Return(L, s =>
+            {
+                Table t = new Table(s);
+                t["encode"] = (Func<Table, string>)(v => MoonSharp.Interpreter.Serialization.Json.JsonTableConverter.TableToJson(v));
+                t["decode"] = (Func<string, Table>)(j => MoonSharp.Interpreter.Serialization.Json.JsonTableConverter.JsonToTable(j, s));
+                return DynValue.NewTable(t);
+            });
+            return 1;
+        }
+
+        /// <summary>The proto module is a native protobuf codec that is not here: an empty module.</summary>
+        public static int LoadProto(IntPtr L)
+        {
+            Return(L, s => DynValue.NewTable(new Table(s)));
+            return 1;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+/*
+ * Where the resource updater is.
+ */
+public enum GameUpdaterState
+{
+    None,
+    DownloadingResList,
+    DownLoadingApp,
+    NetworkError,
+    Cancel,
+    Success,
+}

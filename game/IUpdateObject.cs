@@ -1,0 +1,7 @@
+/*
+ * An object that UpdaterMgr calls each frame.
+ */
+public interface IUpdateObject
+{
+    void OnUpdate(float dt);
+}

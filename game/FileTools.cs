@@ -5,6 +5,6 @@ public class FileTools
 {
     public static bool IsExistFile(string path)
     {
-        return System.IO.File.Exists(path);
+        return AppTools.IsExistFile(path);
     }
 }

@@ -65,15 +65,23 @@ namespace XLua
         class Loader : ScriptLoaderBase
         {
             readonly LuaEnv env;
+            readonly Dictionary<string, byte[]> resolved = new Dictionary<string, byte[]>();
             public Loader(LuaEnv env) { this.env = env; }
+            // Each module is asked of the loaders once per require: resolving keeps the bytes for LoadFile.
             byte[] Find(string name)
             {
+                byte[] kept;
+                if (resolved.TryGetValue(name, out kept)) { resolved.Remove(name); return kept; }
                 foreach (CustomLoader l in env.loaders) { string n = name; byte[] b = l(ref n); if (b != null) return b; }
                 return null;
             }
             public override string ResolveModuleName(string modname, Table globalContext)
             {
-                return env.buildins.ContainsKey(modname) || Find(modname) != null ? modname : null;
+                if (env.buildins.ContainsKey(modname)) return modname;
+                byte[] b = Find(modname);
+                if (b == null) return null;
+                resolved[modname] = b;
+                return modname;
             }
             public override bool ScriptFileExists(string name) { return env.buildins.ContainsKey(name) || Find(name) != null; }
             public override object LoadFile(string file, Table globalContext)

@@ -11,7 +11,7 @@ using UnityEngine.UI;
 
 public static class GameUtility
 {
-    public static void SetActiveSelf(GameObject go, bool active)
+    public static void SetActiveSelf(this GameObject go, bool active)
     {
         if (go != null && go.activeSelf != active) go.SetActive(active);
     }

@@ -92,7 +92,6 @@ namespace UnityEngine
                 case "GameObject":
                     GameObject go = BuildObject(a, null, fixups);
                     EngineLoop.roots.Remove(go);   // a prefab lives in the bundle, not in the scene
-                    go.SetPrefabState();
                     o = go; break;
                 default: throw new InvalidDataException("unknown asset type " + type);
             }

@@ -160,6 +160,20 @@ namespace UnityEngine
     }
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { }
+    public class TrailRenderer : Renderer { }
+    public class LineRenderer : Renderer { }
+    public class Light : Behaviour
+    {
+        public Color color { get; set; } = Color.white;
+        public float intensity { get; set; } = 1f;
+    }
+    // Java objects exist only on an Android device; here, as in the engine off Android, making one fails.
+    public class AndroidJavaObject
+    {
+        public AndroidJavaObject(string className, params object[] args) { throw new System.PlatformNotSupportedException("no Java runtime: " + className); }
+        public T Call<T>(string method, params object[] args) { throw new System.PlatformNotSupportedException(); }
+        public void Call(string method, params object[] args) { throw new System.PlatformNotSupportedException(); }
+    }
     public class ParticleSystemRenderer : Renderer { }
 
     public static class RenderSettings

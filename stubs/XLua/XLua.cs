@@ -33,6 +33,23 @@ namespace XLua
             script.Options.ScriptLoader = new Loader(this);
             script.Options.DebugPrint = s => UnityEngine.Debug.Log(s);
             Global = new LuaTable(this, script.Globals);
+            script.Globals["CS"] = Namespace("");
+        }
+
+        // The CS table: CS.Name.Space.Type gives the C# type's static members to Lua.
+        Table Namespace(string prefix)
+        {
+            Table t = new Table(script), meta = new Table(script);
+            meta["__index"] = (Func<Table, string, DynValue>)((self, key) =>
+            {
+                Type type = null;
+                foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies()) type = type ?? a.GetType(prefix + key);
+                DynValue v = type != null ? UserData.CreateStatic(type) : DynValue.NewTable(Namespace(prefix + key + "."));
+                self.Set(key, v);
+                return v;
+            });
+            t.MetaTable = meta;
+            return t;
         }
 
         public void AddLoader(CustomLoader loader) { loaders.Add(loader); }

@@ -1,0 +1,39 @@
+// Does the engine's part for the game: points the stand-in's paths at the sample content, creates
+// the object holding GameMain, runs the number of frames given on the command line (pressing Escape
+// on the last one), then quits.
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        int frames = args.Length > 0 ? int.Parse(args[0]) : 120;
+        Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "content");
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "gameclient-example");
+        new GameObject("GameMain").AddComponent<GameMain>();
+        string shown = null;
+        for (int i = 0; i < frames; i++)
+        {
+            if (i == frames - 1) Input.PressKey(KeyCode.Escape);   // the player backs out on the last frame
+            EngineLoop.Frame(1f / 30);
+            string now = LoadingScreen();
+            if (now != shown) Console.WriteLine("[screen] " + (now ?? "loading screen closed"));
+            shown = now;
+        }
+        EngineLoop.Quit();
+        return 0;
+    }
+
+    // What a renderer would show of the loading screen: its title while it is open.
+    static string LoadingScreen()
+    {
+        GameObject root = GameObject.Find("UIRoot");
+        Transform loading = root == null ? null : root.transform.Find("Layers/TopLayer/GameLoading");
+        if (loading == null || !loading.gameObject.activeInHierarchy) return null;
+        PropsProxy proxy = loading.GetComponent<PropsProxy>();
+        return string.Format("loading: {0} {1:P0}", proxy.Get<Text>("mainTitle").text, proxy.Get<Image>("bar").fillAmount);
+    }
+}

@@ -9,15 +9,12 @@ public class BootTests
     [Test]
     public void GameMainBootsToLuaAndTearsDown()
     {
-        Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "content");
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "gameclient-boottest");
         TextWriter console = Console.Out;
         StringWriter output = new StringWriter();
         Console.SetOut(output);
         try
         {
-            new GameObject("GameMain").AddComponent<GameMain>();
-            for (int i = 0; i < 20; i++) EngineLoop.Frame(1f / 30);
+            Host.Boot();
             EngineLoop.Quit();
         }
         finally { Console.SetOut(console); }

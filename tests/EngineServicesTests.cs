@@ -70,6 +70,18 @@ public class EngineServicesTests
     }
 
     [Test]
+    public void PauseAndResumeReachEveryModule()
+    {
+        string log = "";
+        Application.LogCallback record = (text, stack, type) => log += text + ";";
+        Application.logMessageReceived += record;
+        EngineLoop.SendToAll("OnApplicationPause", true);
+        EngineLoop.SendToAll("OnApplicationPause", false);
+        Application.logMessageReceived -= record;
+        Assert.That(log, Is.EqualTo("Lua OnApplicationLostFocus;Lua OnApplicationFocus;"));
+    }
+
+    [Test]
     public void ThreeFingerHoldAsksAndOkTurnsOnDebugMode()
     {
         PlayerPrefs.DeleteKey("openDebugScreen");

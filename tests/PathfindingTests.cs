@@ -1,5 +1,5 @@
-// Path finding through the game's own loading chain: a data bundle holds map_1, ConfigManager
-// reads it, XPathUtil builds the grid and XPathfinder searches it.
+// Path finding and unit movement on scene 1 of the sample config bundle: a 10 x 10 grid of 0.5 tiles
+// whose column 5 (x 2.5 to 3) is a wall except the top row, so the way across goes over z 4.5.
 using System.Collections.Generic;
 using System.IO;
 using NUnit.Framework;
@@ -7,43 +7,40 @@ using UnityEngine;
 
 public class PathfindingTests
 {
-    // 10 x 10 tiles of 0.5: a wall fills column 5 except the top row, so the way across goes over z 4.5.
-    static byte[] MapBytes()
-    {
-        MemoryStream ms = new MemoryStream();
-        BinaryWriter w = new BinaryWriter(ms);
-        w.Write(1); w.Write((ushort)10); w.Write((ushort)10); w.Write(0f); w.Write(0f);
-        for (int z = 0; z < 10; z++)
-            for (int x = 0; x < 10; x++)
-                w.Write((byte)(x == 5 && z < 9 ? 0 : 1));
-        for (int i = 0; i < 100; i++) w.Write(1f);
-        return ms.ToArray();
-    }
+    static readonly Vector3 West = new Vector3(0.25f, 0, 0.25f), East = new Vector3(4.75f, 0, 0.25f);
 
     [SetUp]
     public void LoadScene()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "pathtest");
-        Directory.CreateDirectory(dir);
-        File.WriteAllBytes(Path.Combine(dir, "map1.bytes"), MapBytes());
-        string bundle = Path.Combine(dir, "data.ab");
-        File.WriteAllText(bundle, "{\"assets\":[{\"type\":\"TextAsset\",\"name\":\"map_1\",\"file\":\"map1.bytes\"}]}");
-        ResUrl.Init();
-        AssetBundleManager.CreateSimulateAssetBundle(ResUrl.ConfigPath).assetBundle = AssetBundle.LoadFromFile(bundle);
-        ConfigManager.Instance.Init();
+        Host.Boot();
         XPathUtil.sceneDatas.Clear();
         XPathUtil.InitPathfinder(new GameObject("scene"), 1);
+    }
+    [TearDown] public void Stop() { EngineLoop.Quit(); }
+
+    static List<Vector3> Find(Vector3 from, Vector3 to)
+    {
+        List<Vector3> path = null;
+        XPathfinder.Instance.PathFind(from, to, p => path = new List<Vector3>(p));
+        return path;
     }
 
     [Test]
     public void PathGoesRoundTheWall()
     {
-        List<Vector3> path = null;
-        XPathfinder.Instance.PathFind(new Vector3(0.25f, 0, 0.25f), new Vector3(4.75f, 0, 0.25f), p => path = new List<Vector3>(p));
+        List<Vector3> path = Find(West, East);
         Assert.That(path, Is.Not.Empty);
-        Assert.That(path[path.Count - 1].x, Is.EqualTo(4.75f).Within(0.01f));
+        Assert.That(path[path.Count - 1].x, Is.EqualTo(East.x).Within(0.01f));
         Assert.That(path.Exists(p => p.z >= 4.5f), "the route must pass the opening at the top");
         foreach (Vector3 p in path) Assert.That(XPathUtil.IsWalkable(p), "point " + p);
+    }
+
+    [Test]
+    public void NoRouteWhenTheEndIsWalledIn()
+    {
+        foreach (Vector2 p in new[] { new Vector2(4.25f, 0.25f), new Vector2(4.25f, 0.75f), new Vector2(4.75f, 0.75f) })
+            XPathUtil.SetDynmicWalkable(p.x, p.y, false);
+        Assert.That(Find(West, East), Is.Empty);
     }
 
     [Test]
@@ -56,5 +53,47 @@ public class PathfindingTests
         Assert.That(XPathUtil.IsWalkable(pos), Is.False, "one blocker is still there");
         XPathUtil.SetDynmicWalkable(pos.x, pos.z, true);
         Assert.That(XPathUtil.IsWalkable(pos), Is.True);
+    }
+
+    [Test]
+    public void ExportedMapReadsBackToTheSameNodes()
+    {
+        XAstarData exported = XPathfinder.Instance.ExportData("1");
+        ByteArrayEx bytes = new ByteArrayEx(16 + 5 * exported.tiles.Count);
+        exported.write(bytes);
+        bytes.position = 0;
+        XAstarData read = new XAstarData();
+        read.read(bytes);
+        byte[] sample = File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, "map_1.bytes"));
+        Assert.That(read.tiles, Is.EqualTo(new List<byte>(sample).GetRange(16, 100)));
+        XPathfinder copy = new GameObject("copy").AddComponent<XPathfinder>();
+        copy.ImportData(read);
+        for (int z = 0; z < 10; z++)
+            for (int x = 0; x < 10; x++)
+                Assert.That(copy.GetNode(x, z).walkable && copy.GetNode(x, z).yCoord == 1f, Is.EqualTo(x != 5 || z == 9));
+    }
+
+    [Test]
+    public void UnitWalksTheRouteAndCallsBack()
+    {
+        MoveUnitProxy unit = new MoveUnitProxy();
+        unit.SetTransform(Singleton<UnitProxyMgr>.Instance.GetEmptyObj().transform);
+        unit.position = West;
+        Singleton<UnitProxyMgr>.Instance.ActiveUnitProxy(unit);
+        List<string> calls = new List<string>();
+        unit.lua_OnMoveStart = () => calls.Add("start");
+        unit.lua_OnMoveEnd = () => calls.Add("end");
+        unit.MoveByTarget(East, 3f, 0f);
+        float highest = 0;
+        for (int i = 0; i < 300 && !unit.isMovePathEnd(); i++)
+        {
+            Host.Frames(1);
+            highest = Mathf.Max(highest, unit.position.z);
+            Assert.That(XPathUtil.IsWalkable(unit.position), "at " + unit.position);
+        }
+        Assert.That(unit.isMovePathEnd());
+        Assert.That(Vector3.Distance(unit.position, East + Vector3.up), Is.LessThan(0.01f), "on the ground of height 1");
+        Assert.That(highest, Is.GreaterThanOrEqualTo(4.5f));
+        Assert.That(calls, Is.EqualTo(new[] { "start", "end" }));
     }
 }

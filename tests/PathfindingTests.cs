@@ -33,6 +33,10 @@ public class PathfindingTests
         Assert.That(path[path.Count - 1].x, Is.EqualTo(East.x).Within(0.01f));
         Assert.That(path.Exists(p => p.z >= 4.5f), "the route must pass the opening at the top");
         foreach (Vector3 p in path) Assert.That(XPathUtil.IsWalkable(p), "point " + p);
+        float length = Vector3.Distance(West + Vector3.up, path[0]);
+        for (int i = 1; i < path.Count; i++) length += Vector3.Distance(path[i - 1], path[i]);
+        // The best grid route is 9 diagonal and 9 straight tiles; a heap that pops the wrong node gives a longer one.
+        Assert.That(length, Is.LessThanOrEqualTo((9 * Mathf.Sqrt(2) + 9) * 0.5f + 0.01f));
     }
 
     [Test]

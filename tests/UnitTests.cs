@@ -1,0 +1,71 @@
+// Unit proxies under the UnitProxyMgr that GameEngineModule updates each frame, on scene 1 of the
+// sample config bundle (column 5, x 2.5 to 3, is a wall below z 4.5), and the skill-area checks.
+using NUnit.Framework;
+using UnityEngine;
+
+public class UnitTests
+{
+    [SetUp]
+    public void LoadScene()
+    {
+        Host.Boot();
+        XPathUtil.InitPathfinder(new GameObject("scene"), 1);
+    }
+    [TearDown] public void Stop() { EngineLoop.Quit(); }
+
+    static T Spawn<T>(Vector3 at) where T : MoveUnitProxy, new()
+    {
+        T unit = new T();
+        unit.SetTransform(Singleton<UnitProxyMgr>.Instance.GetEmptyObj().transform);
+        unit.position = at;
+        Singleton<UnitProxyMgr>.Instance.ActiveUnitProxy(unit);
+        return unit;
+    }
+
+    [Test]
+    public void ManagerUpdatesActiveProxiesOnlyFromTheNextUpdate()
+    {
+        MoveUnitProxy unit = Spawn<MoveUnitProxy>(new Vector3(0.25f, 0, 0.25f));
+        unit.MoveByPath(new[] { new Vector3(0.25f, 1, 4.25f) }, 1f, 0f);
+        Host.Frames(3);
+        float z = unit.position.z;
+        Assert.That(z, Is.GreaterThan(0.25f));
+        Singleton<UnitProxyMgr>.Instance.DeActiveUnitProxy(unit);
+        Host.Frames(3);
+        Assert.That(unit.position.z, Is.EqualTo(z), "a deactivated proxy is dropped");
+        Singleton<UnitProxyMgr>.Instance.ActiveUnitProxy(unit);
+        Host.Frames(3);
+        Assert.That(unit.position.z, Is.GreaterThan(z));
+    }
+
+    [Test]
+    public void MotionCarriesBoundUnitsAndStopsBeforeTheWall()
+    {
+        CombatUnitProxy dasher = Spawn<CombatUnitProxy>(new Vector3(0.25f, 0, 1.25f));
+        MoveUnitProxy carried = Spawn<MoveUnitProxy>(new Vector3(0.25f, 0, 2.25f));
+        Host.Frames(1);
+        int ended = 0;
+        dasher.BeginMotion(6f, 6f, 1f, false, new Vector3(4.75f, 0, 1.25f), () => ended++);
+        dasher.AddBindMotion(carried);
+        Host.Seconds(1f);
+        Assert.That(dasher.IsMotion(), Is.False);
+        Assert.That(ended, Is.EqualTo(1));
+        Assert.That(dasher.position.x, Is.GreaterThan(2f).And.LessThan(2.5f), "ends before the wall");
+        Assert.That(carried.position.x - 0.25f, Is.EqualTo(dasher.position.x - 0.25f).Within(0.01f));
+        dasher.Release();
+        Assert.That(dasher.IsMotion(), Is.False);
+    }
+
+    [Test]
+    public void SkillAreasHoldPointsInsideOnly()
+    {
+        Vector3 start = Vector3.zero, north = Vector3.forward;
+        Assert.That(SkillUtils.IsInRect(start, north, new Vector3(0.5f, 0, 3), 2, 4), Is.True);
+        Assert.That(SkillUtils.IsInRect(start, north, new Vector3(1.5f, 0, 3), 2, 4), Is.False);
+        Assert.That(SkillUtils.IsInRect(start, north, new Vector3(0, 0, -1), 2, 4), Is.False);
+        Assert.That(SkillUtils.IsInSector(Vector2.zero, new Vector2(0, 1), new Vector3(1, 0, 3), 90, 0, 5), Is.True);
+        Assert.That(SkillUtils.IsInSector(Vector2.zero, new Vector2(0, 1), new Vector3(3, 0, 1), 90, 0, 5), Is.False);
+        Assert.That(SkillUtils.IsInSector(Vector2.zero, new Vector2(0, 1), new Vector3(0, 0, 6), 90, 0, 5), Is.False);
+        Assert.That(SkillUtils.IsInSector(Vector2.zero, new Vector2(0, 1), new Vector3(0, 0, -0.5f), 90, 1, 5), Is.True, "the inner disk counts whatever the angle");
+    }
+}

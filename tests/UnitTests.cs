@@ -57,6 +57,34 @@ public class UnitTests
     }
 
     [Test]
+    public void OverlayAndFadesAreUndoneOnRelease()
+    {
+        CombatUnitProxy unit = Spawn<CombatUnitProxy>(new Vector3(0.25f, 0, 0.25f));
+        GameObject model = new GameObject("model");
+        SkinnedMeshRenderer skin = model.AddComponent<SkinnedMeshRenderer>();
+        skin.sharedMaterial = new Material(Shader.Find("Standard"));
+        unit.AddBodyPart(model, 1);
+        unit.AttachMaterial("materials/overlay.ab");
+        Host.Frames(6);
+        Assert.That(skin.materials.Length == 2 && skin.materials[1].name == "overlay");
+        Material body = unit.mainBodyPart.sceneUnitInfo.materials[0];
+        unit.BeginFlicker();
+        Host.Frames(1);
+        Assert.That(body.GetFloat("_Brightness"), Is.GreaterThan(0f));
+        Host.Seconds(0.3f);
+        Assert.That(body.GetFloat("_Brightness"), Is.EqualTo(0f), "the flash fades back");
+        unit.BeginDissolve(Color.red, 1f, 1f);
+        Host.Seconds(0.5f);
+        float dissolve = body.GetFloat("_DissolveAmount");
+        Assert.That(dissolve, Is.GreaterThan(0f).And.LessThan(1f));
+        unit.OnBeforeRelease();
+        unit.Release();
+        Host.Frames(3);
+        Assert.That(skin.materials.Length, Is.EqualTo(1));
+        Assert.That(body.GetFloat("_DissolveAmount"), Is.EqualTo(dissolve), "the fade stops with the release");
+    }
+
+    [Test]
     public void SkillAreasHoldPointsInsideOnly()
     {
         Vector3 start = Vector3.zero, north = Vector3.forward;

@@ -186,7 +186,9 @@ namespace UnityEngine
         public static string version = "1.0.0";
         public static string dataPath = Path("data");
         public static string streamingAssetsPath = Path("streaming");
-        public static string persistentDataPath = Path("persistent");
+        static string mPersistent = Path("persistent");
+        // The engine hands out an existing folder.
+        public static string persistentDataPath { get { System.IO.Directory.CreateDirectory(mPersistent); return mPersistent; } set { mPersistent = value; } }
         public static string temporaryCachePath = Path("cache");
         static string Path(string sub) { return System.IO.Path.Combine(System.IO.Path.GetTempPath(), "gameclient", sub); }
         public static bool quitting { get; private set; }
@@ -255,7 +257,6 @@ namespace UnityEngine
         public static void DeleteAll() { Values.Clear(); }
         public static void Save()
         {
-            System.IO.Directory.CreateDirectory(Application.persistentDataPath);
             List<string> lines = new List<string>();
             foreach (KeyValuePair<string, string> kv in Values) lines.Add(Uri.EscapeDataString(kv.Key) + "=" + Uri.EscapeDataString(kv.Value));
             System.IO.File.WriteAllLines(File, lines);

@@ -1,8 +1,9 @@
 /*
  * Boots the core engine services when the app module starts, then drives per-frame work. Each
- * frame, the back key opens the SDK exit dialog, GameContext polls for screen resizes and unit
- * proxies update; the camera updates in late update. A long three-finger touch can ask whether to
- * turn on debug mode. OnDestroy tears down tweens, UI and managers and clears the static instance.
+ * frame, the back key opens the SDK exit dialog, GameContext polls for screen resizes, unit
+ * proxies and UpdaterMgr's objects update; the camera updates in late update. A long three-finger
+ * touch can ask whether to turn on debug mode. OnDestroy tears down tweens, UI and managers and
+ * clears the static instance.
  */
 using UnityEngine;
 using DG.Tweening;
@@ -86,6 +87,7 @@ public class GameEngineModule : BaseAppModule
 
         GameContext.Update(dt);
         Singleton<UnitProxyMgr>.Instance.Update(dt);
+        Singleton<UpdaterMgr>.Instance.UpdateAll(dt);
 
         //three finger touch 8s, open debug screeen
         CheckOpenDebugMode();

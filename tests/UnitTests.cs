@@ -2,6 +2,7 @@
 // sample config bundle (column 5, x 2.5 to 3, is a wall below z 4.5), and the skill-area checks.
 using NUnit.Framework;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 public class UnitTests
 {
@@ -95,5 +96,96 @@ public class UnitTests
         Assert.That(SkillUtils.IsInSector(Vector2.zero, new Vector2(0, 1), new Vector3(3, 0, 1), 90, 0, 5), Is.False);
         Assert.That(SkillUtils.IsInSector(Vector2.zero, new Vector2(0, 1), new Vector3(0, 0, 6), 90, 0, 5), Is.False);
         Assert.That(SkillUtils.IsInSector(Vector2.zero, new Vector2(0, 1), new Vector3(0, 0, -0.5f), 90, 1, 5), Is.True, "the inner disk counts whatever the angle");
+    }
+
+    [Test]
+    public void KeyFrameEventsReachTheLuaCallbackUntilRelease()
+    {
+        ModelProxy model = new ModelProxy();
+        XLua.LuaEnv env = ScriptLuaModule.GetLuaEnv();
+        env.Global.Set("model", model);
+        env.DoString("keys = '' model.lua_OnAnimationKeyEvent = function(a) keys = keys .. a end");
+        IAnimatorKeyFrameEvent receiver = model;
+        receiver.OnAnimationKeyEvent("hit;");
+        model.Release();
+        receiver.OnAnimationKeyEvent("late;");
+        Assert.That(env.Global.Get<string>("keys"), Is.EqualTo("hit;"));
+    }
+
+    [Test]
+    public void ShaderSwapsRecoverTheShadersSeenBeforeTheFirstReplace()
+    {
+        GameObject model = new GameObject("model");
+        model.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unit"));
+        GameObject glow = new GameObject("glow");
+        glow.layer = LayerMask.NameToLayer("Effect");
+        glow.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Glow"));
+        glow.transform.SetParent(model.transform);
+        SceneUnitInfo info = model.AddComponent<SceneUnitInfo>();
+        Assert.That(info.materials.Count, Is.EqualTo(1), "effect-layer renderers are left out");
+        Assert.That(info.bodyEffects, Is.EqualTo(new[] { glow }));
+        Material mat = info.materials[0];
+        info.ReplaceXRayShader(true);
+        Assert.That(mat.shader.name, Is.EqualTo("Unit_XRay"));
+        info.ReplaceShader("Stone");
+        info.ReplaceShader("Ice");
+        Assert.That(mat.shader.name, Is.EqualTo("Ice"));
+        info.RecoverShaders();
+        Assert.That(mat.shader.name, Is.EqualTo("Unit_XRay"));
+        info.ReplaceXRayShader(false);
+        Assert.That(mat.shader.name, Is.EqualTo("Unit"));
+    }
+
+    [Test]
+    public void TriggerEntersReachTheListenerUntilItIsDisabled()
+    {
+        GameObject trap = new GameObject("trap");
+        OnCollideListener listener = trap.AddComponent<OnCollideListener>();
+        Collider hit = null, hero = new GameObject("hero").AddComponent<BoxCollider>();
+        listener.SetOnTriggerEnter(c => hit = c);
+        trap.SendMessage("OnTriggerEnter", hero);
+        Assert.That(hit, Is.SameAs(hero));
+        hit = null;
+        trap.SetActive(false);
+        trap.SetActive(true);
+        trap.SendMessage("OnTriggerEnter", hero);
+        Assert.That(hit, Is.Null, "disabling drops the callback");
+    }
+
+    [Test]
+    public void DragTurnsTheProxyAndCoastsToAStop()
+    {
+        MoveUnitProxy unit = Spawn<MoveUnitProxy>(new Vector3(0.25f, 0, 0.25f));
+        DraggerRotation dragger = new GameObject("dragger").AddComponent<DraggerRotation>();
+        dragger.dragger = unit;
+        unit.angle = 90;
+        dragger.OnBeginDrag(new PointerEventData(null) { position = new Vector2(100, 0) });
+        dragger.OnDrag(new PointerEventData(null) { position = new Vector2(130, 0) });
+        Assert.That(unit.angle, Is.EqualTo(60).Within(0.01f));
+        dragger.OnEndDrag(new PointerEventData(null) { position = new Vector2(160, 0) });
+        Host.Seconds(1f);
+        // A release speed of 3 a frame slows by 16 a second: 2.47 + 1.93 + 1.4 + 0.87 + 0.33.
+        Assert.That(unit.angle, Is.EqualTo(53).Within(0.05f));
+    }
+
+    class Ticker : IUpdateObject
+    {
+        public int ticks;
+        public System.Action onTick;
+        public void OnUpdate(float dt) { ticks++; if (onTick != null) onTick(); }
+    }
+
+    [Test]
+    public void UpdaterChangesFromAnUpdateApplyOnTheNextFrame()
+    {
+        UpdaterMgr updater = Singleton<UpdaterMgr>.Instance;
+        Ticker first = new Ticker(), second = new Ticker();
+        first.onTick = () => { updater.Add(second); updater.Remove(first); };
+        updater.Add(first);
+        Host.Frames(1);
+        Assert.That(first.ticks + "," + second.ticks, Is.EqualTo("1,0"));
+        Host.Frames(2);
+        Assert.That(first.ticks + "," + second.ticks, Is.EqualTo("1,2"));
+        updater.Remove(second);
     }
 }

@@ -25,7 +25,21 @@ namespace XLua
         bool disposed;
         public LuaTable Global { get; private set; }
 
-        static LuaEnv() { UserData.RegistrationPolicy = MoonSharp.Interpreter.Interop.InteropRegistrationPolicy.Automatic; }
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Script, LuaEnv> envs = new System.Runtime.CompilerServices.ConditionalWeakTable<Script, LuaEnv>();
+
+        // Lua functions stored into [CSharpCallLua] fields become delegates of the field's type.
+        static LuaEnv()
+        {
+            UserData.RegistrationPolicy = MoonSharp.Interpreter.Interop.InteropRegistrationPolicy.Automatic;
+            foreach (Type t in typeof(LuaEnv).Assembly.GetTypes())
+                foreach (System.Reflection.FieldInfo f in t.GetFields())
+                    if (typeof(Delegate).IsAssignableFrom(f.FieldType) && f.IsDefined(typeof(CSharpCallLuaAttribute), false))
+                    {
+                        Type type = f.FieldType;
+                        Script.GlobalOptions.CustomConverters.SetScriptToClrCustomConversion(DataType.Function, type,
+                            v => LuaTable.Convert(envs.GetValue(v.Function.OwnerScript, s => null), v, type));
+                    }
+        }
 
         public LuaEnv()
         {
@@ -33,6 +47,7 @@ namespace XLua
             script.Options.ScriptLoader = new Loader(this);
             script.Options.DebugPrint = s => UnityEngine.Debug.Log(s);
             Global = new LuaTable(this, script.Globals);
+            envs.Add(script, this);
             script.Globals["CS"] = Namespace("");
         }
 

@@ -100,4 +100,32 @@ public class PathfindingTests
         Assert.That(highest, Is.GreaterThanOrEqualTo(4.5f));
         Assert.That(calls, Is.EqualTo(new[] { "start", "end" }));
     }
+
+    static void Box(string layer, Vector3 center, Vector3 size)
+    {
+        GameObject go = new GameObject(layer);
+        go.layer = LayerMask.NameToLayer(layer);
+        BoxCollider box = go.AddComponent<BoxCollider>();
+        box.center = center;
+        box.size = size;
+    }
+
+    [Test]
+    public void RaycastGridTakesTheTopHitOfEachTile()
+    {
+        Box("Walkable", new Vector3(1, 0, 1), new Vector3(2, 1, 2));
+        Box("NotWalkable", new Vector3(1, 1, 1), new Vector3(1, 2, 2));
+        Box("NotWalkable", new Vector3(2.5f, 0, 1), new Vector3(1, 1, 2));
+        XPathfinder grid = new GameObject("grid").AddComponent<XPathfinder>();
+        grid.MapEndPosition = new Vector2(4, 2);
+        grid.DefaultHeight = 10;
+        grid.notWalkableLayer = LayerMask.GetMask("NotWalkable");
+        grid.CreateDataByRaycast();
+        Assert.That(grid.numCols + "x" + grid.numRows, Is.EqualTo("8x4"));
+        XNode ground = grid.GetNode(0, 0), wall = grid.GetNode(1, 0), rock = grid.GetNode(4, 0), hole = grid.GetNode(7, 0);
+        Assert.That(ground.walkable && ground.yCoord == 0.5f);
+        Assert.That(!wall.walkable && wall.yCoord == 10, "a blocker over ground moves to the default height");
+        Assert.That(!rock.walkable && rock.yCoord == 0.5f, "a lone blocker keeps its height");
+        Assert.That(!hole.walkable && hole.yCoord == 10);
+    }
 }

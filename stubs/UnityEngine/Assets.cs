@@ -253,7 +253,11 @@ namespace UnityEngine
             {
                 Bounds b = c.bounds; b.extents += Vector3.one * radius;
                 float t;
-                if (Intersect(b, origin, d, out t) && t <= maxDistance) hits.Add(new RaycastHit { point = origin + d * t, distance = t, collider = c });
+                if (!Intersect(b, origin, d, out t) || t > maxDistance) continue;
+                // The contact point is the collider's point nearest the sphere's centre.
+                Vector3 at = origin + d * t, lo = c.bounds.min, hi = c.bounds.max;
+                at = new Vector3(Mathf.Clamp(at.x, lo.x, hi.x), Mathf.Clamp(at.y, lo.y, hi.y), Mathf.Clamp(at.z, lo.z, hi.z));
+                hits.Add(new RaycastHit { point = at, distance = t, collider = c });
             }
             return hits.ToArray();
         }

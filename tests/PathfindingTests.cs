@@ -60,6 +60,29 @@ public class PathfindingTests
     }
 
     [Test]
+    public void ObstacleMovesWithItsListAndNeverOpensTheWall()
+    {
+        List<XNode> held = new List<XNode>();
+        Vector3 first = new Vector3(1.25f, 0, 1.25f), onWall = new Vector3(2.75f, 0, 1.25f), east = new Vector3(3.25f, 0, 1.25f);
+        XPathUtil.SetDynmicObstacle(first, 0.25f, held);
+        Assert.That(XPathUtil.IsWalkable(first), Is.False);
+        XPathUtil.SetDynmicObstacle(onWall, 0.25f, held);
+        Assert.That(XPathUtil.IsWalkable(first), Is.True, "set again, the obstacle moves");
+        Assert.That(XPathUtil.IsWalkable(east), Is.False);
+        XPathUtil.ClearObstacleNodes(held);
+        Assert.That(XPathUtil.IsWalkable(east), Is.True);
+        Assert.That(XPathUtil.IsWalkable(onWall), Is.False, "the wall stays");
+    }
+
+    [Test]
+    public void LineSearchesStopAtTheWallOrStepOverIt()
+    {
+        Assert.That(XPathUtil.GetMaxLineWalkable(Vector3.right, West, 4f).x, Is.EqualTo(2.25f).Within(0.001f));
+        Assert.That(XPathUtil.GetLineWalkablePoint(Vector3.right, new Vector3(2.6f, 0, 0.25f), 1f).x, Is.InRange(3f, 3.05f));
+        Assert.That(XPathUtil.GetLineWalkablePoint(Vector3.right, new Vector3(2.6f, 0, 0.25f), 0.3f).x, Is.EqualTo(float.MaxValue));
+    }
+
+    [Test]
     public void ExportedMapReadsBackToTheSameNodes()
     {
         XAstarData exported = XPathfinder.Instance.ExportData("1");

@@ -1,5 +1,6 @@
 // Unit proxies under the UnitProxyMgr that GameEngineModule updates each frame, on scene 1 of the
 // sample config bundle (column 5, x 2.5 to 3, is a wall below z 4.5), and the skill-area checks.
+using System.Collections.Generic;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -96,6 +97,21 @@ public class UnitTests
         Assert.That(SkillUtils.IsInSector(Vector2.zero, new Vector2(0, 1), new Vector3(3, 0, 1), 90, 0, 5), Is.False);
         Assert.That(SkillUtils.IsInSector(Vector2.zero, new Vector2(0, 1), new Vector3(0, 0, 6), 90, 0, 5), Is.False);
         Assert.That(SkillUtils.IsInSector(Vector2.zero, new Vector2(0, 1), new Vector3(0, 0, -0.5f), 90, 1, 5), Is.True, "the inner disk counts whatever the angle");
+    }
+
+    [Test]
+    public void OutlinesTraceTheSkillAreas()
+    {
+        List<Vector3> rect = SkillUtils.DrawRect(Vector3.zero, Vector3.forward, 2, 4);
+        Vector3[] corners = { new Vector3(1, 0, 0), new Vector3(1, 0, 4), new Vector3(-1, 0, 4), new Vector3(-1, 0, 0) };
+        for (int i = 0; i < 4; i++) Assert.That(Vector3.Distance(rect[i], corners[i]), Is.LessThan(0.001f));
+        List<Vector3> sector = SkillUtils.DrawSector(Vector3.zero, Vector3.forward, 60, 3);
+        Assert.That(sector.Count, Is.EqualTo(9));
+        for (int i = 1; i < 8; i++)
+        {
+            Assert.That(sector[i].magnitude, Is.EqualTo(3).Within(0.001f));
+            Assert.That(SkillUtils.IsInSector(Vector2.zero, new Vector2(0, 1), sector[i] * 0.99f, 60.1f, 0, 3), "arc point " + sector[i]);
+        }
     }
 
     [Test]

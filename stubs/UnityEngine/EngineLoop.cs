@@ -38,6 +38,7 @@ namespace UnityEngine
             Run("FixedUpdate");
             Run("Update");
             foreach (MonoBehaviour mb in Live()) foreach (Coroutine c in mb.coroutines.ToArray()) Step(c);
+            foreach (GameObject go in AllObjects()) foreach (Component c in go.components.ToArray()) if (c is MonoBehaviour && !c.destroyed) ((MonoBehaviour)c).RunInvokes();
             Run("LateUpdate");
             Flush();
             Input.EndFrame();

@@ -98,6 +98,15 @@ public class UITests
         Assert.That(events, Is.EqualTo(new[] { "start", "dir 0.00,1.00", "dir 0.60,0.80", "end" }));
         Touch(TouchPhase.Began, 900, 200);
         Assert.That(events.Count, Is.EqualTo(4), "a press outside the area is not the stick's");
+        int doubles = 0;
+        UIJoyStick.doubleStart = () => doubles++;
+        Host.Seconds(0.5f);
+        Touch(TouchPhase.Began, 210, 200);
+        Touch(TouchPhase.Ended, 210, 200);
+        Touch(TouchPhase.Began, 190, 200);
+        Assert.That(doubles, Is.EqualTo(1), "two presses within the double-touch time");
+        stick.Reset();
+        Assert.That(stick.moveDir, Is.EqualTo(Vector2.zero));
     }
 
     [Test]
@@ -207,5 +216,51 @@ public class UITests
         Host.Frames(6);
         Assert.That(quad.GetComponent<MeshRenderer>().material.mainTexture.name, Is.EqualTo("bg1"));
         Assert.That(shared.mainTexture, Is.Null);
+    }
+
+    [Test]
+    public void RootLayersHoldTheScreensAndStretchToTheScreen()
+    {
+        Assert.That(UIRoot.tipLayer.name + " " + UIRoot.topLayer.name, Is.EqualTo("TipLayer TopLayer"));
+        Assert.That(UIAlert.instance.transform.parent, Is.SameAs(UIRoot.tipLayer));
+        Assert.That(Find("Layers/TopLayer/GameLoading").GetComponent<UIGameLoading>(), Is.Not.Null);
+        UIRoot.middleLayerRT.offsetMin = new Vector2(56, 0);
+        int width = Screen.width;
+        Screen.width = 1600;
+        try { Host.Frames(1); }
+        finally { Screen.width = width; }
+        Assert.That(UIRoot.middleLayerRT.offsetMin, Is.EqualTo(Vector2.zero), "a new screen size resets the margins");
+    }
+
+    [Test]
+    public void ScalePulseRunsWhileEnabledAndRestoresWhenDisabled()
+    {
+        GameObject icon = Find("Layers/MiddleLayer/Icon");
+        UIScaleAnimation pulse = icon.AddComponent<UIScaleAnimation>();
+        pulse.SetTweenPara(0.5f, 1f, 0.5f);
+        pulse.enabled = false;
+        pulse.enabled = true;
+        Host.Seconds(0.5f);
+        Assert.That(icon.transform.localScale.x, Is.EqualTo(0.5f).Within(0.05f));
+        Host.Seconds(0.5f);
+        Assert.That(icon.transform.localScale.x, Is.EqualTo(1f).Within(0.05f));
+        Host.Seconds(0.25f);
+        pulse.enabled = false;
+        Host.Seconds(0.3f);
+        Assert.That(icon.transform.localScale.x, Is.EqualTo(1f));
+    }
+
+    [Test]
+    public void ArrowSlidesAlongItsPathInALoopUntilStopped()
+    {
+        ArrowAnim arrow = Find("Layers/MiddleLayer/Icon").AddComponent<ArrowAnim>();
+        arrow.StartAnim(Vector3.zero, new Vector3(30, 0, 0));
+        Host.Frames(7);
+        Assert.That(arrow.transform.localPosition.x, Is.EqualTo(30f));
+        Host.Frames(2);
+        Assert.That(arrow.transform.localPosition.x, Is.EqualTo(5f), "back to the start after the end");
+        arrow.Stop();
+        Host.Frames(3);
+        Assert.That(arrow.transform.localPosition.x, Is.EqualTo(5f));
     }
 }

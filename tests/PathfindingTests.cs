@@ -134,6 +134,17 @@ public class PathfindingTests
     }
 
     [Test]
+    public void GroundCastsHitWalkableCollidersElseTakeTheNodeHeight()
+    {
+        Box("Walkable", new Vector3(1.25f, 1, 1.25f), new Vector3(0.5f, 1, 0.5f));
+        XPathfinder.Instance.DefaultHeight = 3;
+        Assert.That(XPathUtil.CastHitGroundPoint(1.25f, 1.25f).y, Is.EqualTo(1.5f));
+        Assert.That(XPathUtil.CastHitGroundPoint(3.25f, 1.25f).y, Is.EqualTo(1f), "no collider: the map's height");
+        Assert.That(XPathUtil.GetHitGrounded(new Vector3(1.25f, 0, 1.25f)).name, Is.EqualTo("Walkable"));
+        Assert.That(XPathUtil.GetHitGrounded(new Vector3(3.25f, 0, 1.25f)), Is.Null);
+    }
+
+    [Test]
     public void RaycastGridTakesTheTopHitOfEachTile()
     {
         Box("Walkable", new Vector3(1, 0, 1), new Vector3(2, 1, 2));

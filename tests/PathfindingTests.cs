@@ -145,6 +145,21 @@ public class PathfindingTests
     }
 
     [Test]
+    public void FlagBitsMarkAreasAndAZeroHeightReadsAsTheDefault()
+    {
+        XAstarData data = new XAstarData { width = 2, height = 1 };
+        data.tiles.AddRange(new byte[] { 0x05, 0x0A });
+        data.heights.AddRange(new[] { 0f, 2f });
+        XPathfinder grid = new GameObject("areas").AddComponent<XPathfinder>();
+        grid.ImportData(data);
+        Vector3 pk = new Vector3(0.25f, 0, 0.25f), safe = new Vector3(0.75f, 0, 0.25f);
+        Assert.That(XPathUtil.IsPKArea(pk) && XPathUtil.IsWalkable(pk) && !XPathUtil.IsSecurityArea(pk));
+        Assert.That(XPathUtil.IsSecurityArea(safe) && XPathUtil.IsRelativeSecurityArea(safe) && !XPathUtil.IsWalkable(safe));
+        Assert.That(XPathUtil.IsPKArea(new Vector3(5, 0, 5)), Is.False, "off the grid");
+        Assert.That(grid.GetNode(0, 0).yCoord + " " + grid.GetNode(1, 0).yCoord, Is.EqualTo(grid.DefaultHeight + " 2"));
+    }
+
+    [Test]
     public void RaycastGridTakesTheTopHitOfEachTile()
     {
         Box("Walkable", new Vector3(1, 0, 1), new Vector3(2, 1, 2));

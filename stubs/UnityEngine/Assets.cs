@@ -251,11 +251,11 @@ namespace UnityEngine
             Vector3 d = direction.normalized;
             foreach (Collider c in Colliders(layerMask))
             {
-                Bounds b = c.bounds; b.extents += Vector3.one * radius;
+                Bounds own = c.bounds, b = own; b.extents += Vector3.one * radius;
                 float t;
                 if (!Intersect(b, origin, d, out t) || t > maxDistance) continue;
                 // The contact point is the collider's point nearest the sphere's centre.
-                Vector3 at = origin + d * t, lo = c.bounds.min, hi = c.bounds.max;
+                Vector3 at = origin + d * t, lo = own.min, hi = own.max;
                 at = new Vector3(Mathf.Clamp(at.x, lo.x, hi.x), Mathf.Clamp(at.y, lo.y, hi.y), Mathf.Clamp(at.z, lo.z, hi.z));
                 hits.Add(new RaycastHit { point = at, distance = t, collider = c });
             }

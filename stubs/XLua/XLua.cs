@@ -36,8 +36,12 @@ namespace XLua
                     if (typeof(Delegate).IsAssignableFrom(f.FieldType) && f.IsDefined(typeof(CSharpCallLuaAttribute), false))
                     {
                         Type type = f.FieldType;
-                        Script.GlobalOptions.CustomConverters.SetScriptToClrCustomConversion(DataType.Function, type,
-                            v => LuaTable.Convert(envs.GetValue(v.Function.OwnerScript, s => null), v, type));
+                        Script.GlobalOptions.CustomConverters.SetScriptToClrCustomConversion(DataType.Function, type, v =>
+                        {
+                            LuaEnv env;
+                            envs.TryGetValue(v.Function.OwnerScript, out env);
+                            return LuaTable.Convert(env, v, type);
+                        });
                     }
         }
 

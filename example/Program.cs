@@ -22,7 +22,7 @@ public static class Program
             if (update && i == 20)
                 new GameObject("updater").AddComponent<GameExtResUpdater>().BeginDownload(
                     () => Console.WriteLine("[update] complete"), error => Console.WriteLine("[update] failed: " + error));
-            System.Threading.Thread.Sleep(10);   // downloads run on other threads while frames go by
+            if (update) System.Threading.Thread.Sleep(10);   // downloads run on other threads while frames go by
             if (i == frames - 1) Input.PressKey(KeyCode.Escape);   // the player backs out on the last frame
             EngineLoop.Frame(1f / 30);
             string now = LoadingScreen();

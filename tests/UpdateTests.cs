@@ -22,9 +22,10 @@ public class UpdateTests
         Host.Boot();
         served = Path.Combine(Path.GetTempPath(), "gameclient-cdn");
         if (Directory.Exists(served)) Directory.Delete(served, true);
-        foreach (string f in Directory.GetFiles(Path.Combine(System.AppContext.BaseDirectory, "cdn"), "*", SearchOption.AllDirectories))
+        string sample = Path.Combine(System.AppContext.BaseDirectory, "cdn");
+        foreach (string f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
         {
-            string to = Path.Combine(served, Path.GetRelativePath(Path.Combine(System.AppContext.BaseDirectory, "cdn"), f));
+            string to = Path.Combine(served, Path.GetRelativePath(sample, f));
             Directory.CreateDirectory(Path.GetDirectoryName(to));
             File.Copy(f, to);
         }

@@ -38,7 +38,7 @@ namespace UnityEngine
             Run("FixedUpdate");
             Run("Update");
             foreach (MonoBehaviour mb in Live()) foreach (Coroutine c in mb.coroutines.ToArray()) Step(c);
-            foreach (GameObject go in AllObjects()) foreach (Component c in go.components.ToArray()) if (c is MonoBehaviour && !c.destroyed) ((MonoBehaviour)c).RunInvokes();
+            foreach (MonoBehaviour mb in new List<MonoBehaviour>(MonoBehaviour.invoking)) if (!mb.destroyed) mb.RunInvokes(); else MonoBehaviour.invoking.Remove(mb);
             Run("LateUpdate");
             Flush();
             Input.EndFrame();

@@ -107,7 +107,9 @@ public class MoveControl
             float now = GameUtility.GetAngle(Vector3.forward, controller.GetBaseForward());
             float delta = Mathf.DeltaAngle(now, goal);
             float step = turnSpeed * dt;
-            controller.angle = turnSpeed <= 0 || Mathf.Abs(delta) <= step ? goal : now + Mathf.Sign(delta) * step;
+            bool reached = turnSpeed <= 0 || Mathf.Abs(delta) <= step;
+            controller.angle = reached ? goal : now + Mathf.Sign(delta) * step;
+            hasSmoothTargetDirection = !reached;
         }
         if (isMovePathEnd)
         {

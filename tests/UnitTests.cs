@@ -41,6 +41,18 @@ public class UnitTests
     }
 
     [Test]
+    public void SmoothFacingTurnsAtTurnSpeedUntilItFacesTheTarget()
+    {
+        MoveUnitProxy unit = Spawn<MoveUnitProxy>(new Vector3(0.25f, 0, 0.25f));
+        unit.SetFaceTarget(Vector3.back, false, true);
+        unit.MoveByDirection(Vector3.forward, 0f, 90f);
+        Host.Seconds(1f);
+        Assert.That(unit.GetBaseForward().z, Is.EqualTo(0f).Within(0.05f), "90 degrees in a second");
+        Host.Seconds(1.2f);
+        Assert.That(unit.GetBaseForward().z, Is.EqualTo(1f).Within(0.001f));
+    }
+
+    [Test]
     public void MotionCarriesBoundUnitsAndStopsBeforeTheWall()
     {
         CombatUnitProxy dasher = Spawn<CombatUnitProxy>(new Vector3(0.25f, 0, 1.25f));

@@ -55,6 +55,7 @@ public class GUIScrollRectSnap : MonoBehaviour, IDragHandler, IEndDragHandler
     {
         // Forces a layout pass so the rect sizes read below are current.
         Canvas.ForceUpdateCanvases();
+        _childrenPos.Clear();
         var glg = _container.GetComponent<GridLayoutGroup>();
         if (glg != null)
         {

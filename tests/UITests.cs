@@ -162,6 +162,11 @@ public class UITests
         snap.GoToIndex(0);
         Host.Seconds(2f);
         Assert.That(scroll.content.anchoredPosition.x, Is.EqualTo(300).Within(0.01f));
+        Object.Instantiate(scroll.content.GetChild(0).gameObject, scroll.content);
+        snap.UpdateChildPos();
+        snap.GoToIndex(4);
+        Host.Seconds(2f);
+        Assert.That(scroll.content.anchoredPosition.x, Is.EqualTo(-580).Within(0.01f), "a new child after the others");
     }
 
     [Test]

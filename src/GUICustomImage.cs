@@ -71,6 +71,7 @@ public class GUICustomImage : MonoBehaviour
         else
         {
 				mImageState = 1;
+				CoroutineManager.Instance.StartCoroutine(DownloadImageByHttp(url));
         }
     }
 

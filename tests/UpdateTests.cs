@@ -157,7 +157,7 @@ public class UpdateTests
     }
 
     [Test]
-    public void CheckedImageShowsTheUrlWhenApprovedAndTheDefaultOtherwise()
+    public void CustomImageShowsTheUrlWhenApprovedOrUncheckedAndTheDefaultOtherwise()
     {
         GameObject go = new GameObject("avatar");
         go.AddComponent<RawImage>();
@@ -170,6 +170,9 @@ public class UpdateTests
         Assert.That(Until(() => raw.texture != null && raw.texture.width == 4), "approved: the image itself");
         image.url = "http://localhost:18080/images/unknown.png";
         Assert.That(Until(() => raw.texture.width == 2), "refused: the default image");
+        image.needCheck = false;
+        image.url = "http://localhost:18080/images/avatar.png";
+        Assert.That(Until(() => raw.texture.width == 4), "unchecked: the image itself");
     }
 
     [Test]

@@ -1,7 +1,8 @@
 /*
  * The app's settings, read once from app.cfg ("key=value" lines) in the program folder, and the
  * local resource list kept under cacheRootPath/reslist.txt: loaded on first use, changed through
- * AddItem/RemoveItem, marked dirty and written back by UpdateLocalResList.
+ * AddItem/RemoveItem and written back when marked dirty, and by UpdateLocalResList with the new
+ * numbers, so a run that fails or is cancelled keeps the entries it verified and removed.
  */
 using System;
 using System.IO;
@@ -13,7 +14,6 @@ public class ApplicationConfig
 {
     static Dictionary<string, string> settings;
     static ResList mLocalResList;
-    static bool localResListDirty;
 
     static Dictionary<string, string> Settings
     {
@@ -97,14 +97,13 @@ public class ApplicationConfig
 
     public static void MarkLocalResListDirty()
     {
-        localResListDirty = true;
+        AppTools.WriteText(LocalResListPath, localResList.WriteToText());
     }
 
     public static void UpdateLocalResList(int resNum, int resVersion)
     {
         localResList.resNum = resNum;
         localResList.resVersion = resVersion;
-        localResListDirty = false;
         AppTools.WriteText(LocalResListPath, localResList.WriteToText());
     }
 }

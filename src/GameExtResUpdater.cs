@@ -676,9 +676,10 @@ public class GameExtResUpdater : MonoBehaviour
         string downloadUrl = string.Empty;
         downloadUrl = ApplicationConfig.cdnResPatchUrl + "/" + filePath;
         downloadUrl = ApplicationConfig.ModifyUrl(downloadUrl, mResList.GetVersion(filePath));
-        // The local entry is dropped before the fetch; it comes back only through AddLocalItem in
-        // DownloadResItems after a verified download.
+        // The local entry is dropped before the fetch, and the list marked dirty; it comes back
+        // only through AddLocalItem in DownloadResItems after a verified download.
         ApplicationConfig.localResList.RemoveItem(filePath);
+        ApplicationConfig.MarkLocalResListDirty();
         downInfo = new Downloader.DownloadUnit(downloadUrl, ApplicationConfig.cacheRootPath + "/" + filePath);
         Downloader.SingleDownload(downInfo
         , (bool downOK, Downloader.DownloadUnit downUnit) =>

@@ -88,14 +88,16 @@ public class UpdateTests
     [Test]
     public void FileWithTheWrongMd5EndsInLoadErrorAndStopsTheRun()
     {
-        File.AppendAllText(Path.Combine(served, "res/ext/items.txt"), "tampered");
+        File.AppendAllText(Path.Combine(served, "res/ext/skills.txt"), "tampered");
+        ApplicationConfig.localResList.AddItem(new ResItem { path = "ext/skills.txt", md5 = "old", size = 5, version = "1" });
         GameExtResUpdater updater = NewUpdater();
         Assert.That(Run(updater), Is.EqualTo("游戏扩展资源下载失败，请检查网络并重试"));
         Host.Frames(3);
         Assert.That(log.Exists(l => l.Contains("HttpWebRequest Download File MD5 Not Pass")), string.Join("\n", log));
-        Assert.That(Fetched(), Is.EqualTo(new[] { "localhost:18080/res/ext/items.txt" }), "the run stops at the failed file");
+        Assert.That(Fetched(), Is.EqualTo(new[] { "localhost:18080/res/ext/items.txt", "localhost:18080/res/ext/skills.txt" }), "the run stops at the failed file");
         Assert.That(updater.state, Is.EqualTo(GameUpdaterState.Cancel));
-        Assert.That(ApplicationConfig.localResList.GetItem("ext/items.txt"), Is.Null);
+        string saved = File.ReadAllText(ApplicationConfig.cacheRootPath + "/reslist.txt");
+        Assert.That(saved, Does.Contain(serverList.GetItem("ext/items.txt").ToString()).And.Not.Contain("ext/skills.txt"), "the list keeps what was verified and removed");
     }
 
     [Test]

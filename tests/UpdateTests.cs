@@ -108,7 +108,7 @@ public class UpdateTests
         string error = Run(updater);
         Assert.That(error, Is.Not.Null.And.Not.EqualTo("complete"));
         Assert.That(updater.state, Is.EqualTo(GameUpdaterState.NetworkError));
-        Assert.That(log.FindAll(l => l.Contains("download failed")).Count, Is.EqualTo(2), "the first address, then the backup");
+        Assert.That(log.FindAll(l => l.Contains("download failed")).Count, Is.EqualTo(2), "two tries");
         Assert.That(log.Exists(l => l.Contains("下载ResList失败")));
     }
 
@@ -146,15 +146,17 @@ public class UpdateTests
     }
 
     [Test]
-    public void ExtDownloaderPostsAFormAndReportsTheLastFailure()
+    public void ExtDownloaderPostsAFormRetriesOnTheBackupCdnAndReportsTheLastFailure()
     {
         List<string> results = new List<string>();
         WWWForm form = new WWWForm();
         form.AddField("role", 7);
         CoroutineManager.Instance.StartCoroutine(ExtDownloader.Download("http://localhost:18080/res/ext/maps.txt", true, (ok, www) => results.Add(ok + " " + www.text.Trim()), null, form));
         CoroutineManager.Instance.StartCoroutine(ExtDownloader.Download("http://localhost:18080/res/ext/none.txt", false, (ok, www) => results.Add(ok + " " + www.error)));
-        Assert.That(Until(() => results.Count == 2));
-        Assert.That(results, Is.EquivalentTo(new[] { "True map_2=forest", "False 404 Not Found" }));
+        CoroutineManager.Instance.StartCoroutine(ExtDownloader.Download("http://game-cdnres.example.com/res/reslist_ext.txt", true, (ok, www) => results.Add(ok + " " + www.text.Split('\n')[0])));
+        Assert.That(Until(() => results.Count == 3));
+        Assert.That(results, Is.EquivalentTo(new[] { "True map_2=forest", "False 404 Not Found", "True #resNum=2" }));
+        Assert.That(cdn.Requests.Exists(r => r.StartsWith("localhost:18081/res/reslist_ext.txt")), "the game's CDN is unreachable here, the retry goes to the backup");
         Assert.That(cdn.Requests.FindAll(r => r.EndsWith("none.txt")).Count, Is.EqualTo(2));
     }
 

@@ -71,7 +71,7 @@ public class UnitTests
     }
 
     [Test]
-    public void OverlayAndFadesAreUndoneOnRelease()
+    public void OverlayAttachesAgainAfterDetachAndFadesAreUndoneOnRelease()
     {
         CombatUnitProxy unit = Spawn<CombatUnitProxy>(new Vector3(0.25f, 0, 0.25f));
         GameObject model = new GameObject("model");
@@ -81,6 +81,11 @@ public class UnitTests
         unit.AttachMaterial("materials/overlay.ab");
         Host.Frames(6);
         Assert.That(skin.materials.Length == 2 && skin.materials[1].name == "overlay");
+        unit.DeAttachMaterial();
+        Assert.That(skin.materials.Length, Is.EqualTo(1));
+        unit.AttachMaterial("materials/overlay.ab");
+        Host.Frames(6);
+        Assert.That(skin.materials.Length == 2 && skin.materials[1].name == "overlay", "attached again after the overlay was destroyed");
         Material body = unit.mainBodyPart.sceneUnitInfo.materials[0];
         unit.BeginFlicker();
         Host.Frames(1);

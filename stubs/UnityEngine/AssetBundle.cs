@@ -37,6 +37,7 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
         readonly List<Object> assets = new List<Object>();
+        readonly List<JsonData> sources = new List<JsonData>();
         readonly string baseDir;
         public bool isStreamedSceneAssetBundle { get { return false; } }
 
@@ -58,7 +59,7 @@ namespace UnityEngine
             catch (Exception e) { Debug.LogError("The asset bundle '" + name + "' can't be loaded: " + e.Message); return null; }
             AssetBundle ab = new AssetBundle(name, baseDir);
             List<Action> fixups = new List<Action>();
-            foreach (JsonData a in root["assets"]) ab.assets.Add(ab.Build(a, fixups));
+            foreach (JsonData a in root["assets"]) { ab.sources.Add(a); ab.assets.Add(ab.Build(a, fixups)); }
             foreach (Action f in fixups) f();
             return ab;
         }
@@ -207,13 +208,25 @@ namespace UnityEngine
 
         public T LoadAsset<T>(string assetName) where T : Object { return (T)LoadAsset(assetName, typeof(T)); }
         public Object LoadAsset(string assetName) { return LoadAsset(assetName, typeof(Object)); }
+        // An asset whose object was destroyed is built anew, as the engine loads it again.
         public Object LoadAsset(string assetName, Type type)
         {
-            foreach (Object o in assets)
-                if (type.IsInstanceOfType(o) && string.Equals(o.name, Path.GetFileNameWithoutExtension(assetName ?? ""), StringComparison.OrdinalIgnoreCase)) return o;
-            foreach (Object o in assets)
-                if (type.IsInstanceOfType(o) && string.Equals(o.name, assetName, StringComparison.OrdinalIgnoreCase)) return o;
-            return null;
+            int i = Find(Path.GetFileNameWithoutExtension(assetName ?? ""), type);
+            if (i < 0) i = Find(assetName, type);
+            if (i < 0) return null;
+            if (assets[i].destroyed)
+            {
+                List<Action> fixups = new List<Action>();
+                assets[i] = Build(sources[i], fixups);
+                foreach (Action f in fixups) f();
+            }
+            return assets[i];
+        }
+        int Find(string assetName, Type type)
+        {
+            for (int i = 0; i < assets.Count; i++)
+                if (type.IsInstanceOfType(assets[i]) && string.Equals(assets[i].name, assetName, StringComparison.OrdinalIgnoreCase)) return i;
+            return -1;
         }
         public AssetBundleRequest LoadAssetAsync<T>(string assetName) where T : Object { return new AssetBundleRequest { asset = LoadAsset<T>(assetName) }; }
         public AssetBundleRequest LoadAssetAsync(string assetName, Type type) { return new AssetBundleRequest { asset = LoadAsset(assetName, type) }; }
@@ -226,6 +239,7 @@ namespace UnityEngine
         {
             if (unloadAllLoadedObjects) foreach (Object o in assets) o.destroyed = true;
             assets.Clear();
+            sources.Clear();
             destroyed = true;
         }
     }

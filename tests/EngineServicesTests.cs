@@ -41,6 +41,18 @@ public class EngineServicesTests
     }
 
     [Test]
+    public void LayerNamesMapBothWaysAndAnUnknownNameSetsBit31()
+    {
+        int walkable = LayerName.GetLayer(LayerName.WALKABLE);
+        Assert.That(LayerName.GetLayerName(walkable), Is.EqualTo("Walkable"));
+        Assert.That(LayerName.GetMask(LayerName.DEFAULT, LayerName.UI), Is.EqualTo(33));
+        Assert.That(LayerName.GetLayer("unknown"), Is.EqualTo(-1));
+        Assert.That(LayerName.GetMask(LayerName.DEFAULT, "unknown"), Is.EqualTo(1 | int.MinValue));
+        Assert.That(LayerName.GetInvertMask(), Is.EqualTo(-1));
+        Assert.That(LayerName.GetLayerName(30), Is.EqualTo(""));
+    }
+
+    [Test]
     public void NameMapRenamesKnownNamesOnly()
     {
         Assert.That(GameDefines.GetNewClassName("UIJoystick"), Is.EqualTo("UIJoyStick"));

@@ -268,21 +268,15 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
-        static readonly List<string> extra = new List<string>();
+        // The engine's built-in layers, then the project's (the names src/LayerName.cs declares) from 8 up.
+        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
+            "UI3D", "Hide_UI", "Avatar", "Walkable", "NotWalkable", "Effect", "HDEffect", "Actor", "MainRole",
+            "NoRender", "SceneAreaSettings", "Npc", "HUD", "Occlusion" };
         public int value;
         public static implicit operator int(LayerMask m) { return m.value; }
         public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
-        public static string LayerToName(int layer) { return layer < names.Length ? names[layer] : (layer - 8 < extra.Count && layer >= 8 ? extra[layer - 8] : ""); }
-        // Layers named by the project get numbers from 8 up, the first time each name is asked for.
-        public static int NameToLayer(string name)
-        {
-            int i = Array.IndexOf(names, name);
-            if (i >= 0) return i;
-            if (string.IsNullOrEmpty(name)) return -1;
-            lock (extra) { i = extra.IndexOf(name); if (i < 0 && extra.Count < 24) { extra.Add(name); i = extra.Count - 1; } }
-            return i < 0 ? -1 : i + 8;
-        }
+        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Length ? names[layer] : ""; }
+        public static int NameToLayer(string name) { return string.IsNullOrEmpty(name) ? -1 : Array.IndexOf(names, name); }
         public static int GetMask(params string[] layerNames) { int m = 0; foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
     }
 }

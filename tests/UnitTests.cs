@@ -162,7 +162,8 @@ public class UnitTests
         Assert.That(mat.shader.name, Is.EqualTo("Unit_XRay"));
         info.ReplaceShader("Stone");
         info.ReplaceShader("Ice");
-        Assert.That(mat.shader.name, Is.EqualTo("Ice"));
+        info.ReplaceShader("No/Such/Shader");
+        Assert.That(mat.shader.name, Is.EqualTo("Ice"), "a shader that does not exist changes nothing");
         info.RecoverShaders();
         Assert.That(mat.shader.name, Is.EqualTo("Unit_XRay"));
         info.ReplaceXRayShader(false);

@@ -81,7 +81,7 @@ namespace UnityEngine
                     Texture2D t = new Texture2D((int)Num(a, "width", 1f), (int)Num(a, "height", 1f)); t.name = aname;
                     o = Sprite.Create(t, new Rect(0, 0, t.width, t.height), new Vector2(0.5f, 0.5f));
                     break;
-                case "Shader": o = Shader.Find(aname); break;
+                case "Shader": o = Shader.Load(aname); break;
                 case "Material":
                     Material m = new Material(Shader.Find(Str(a, "shader", "Standard")));
                     if (Has(a, "props")) foreach (string k in a["props"].Keys) { JsonData v = a["props"][k]; if (v.IsArray) m.SetColor(k, (Color)Convert(v, typeof(Color), null, null)); else m.SetFloat(k, (float)Num(v)); }

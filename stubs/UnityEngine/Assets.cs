@@ -74,11 +74,16 @@ namespace UnityEngine
         public static int globalMaximumLOD = int.MaxValue;
         public int maximumLOD = int.MaxValue;
 
-        internal Shader(string name) { this.name = name; }
-        /// <summary>A shader known by name: those loaded from bundles, and any asked for by name.</summary>
+        Shader(string name) { this.name = name; }
+        static Shader() { Load("Standard"); Load("UI/Default"); }
+        /// <summary>A shader that exists: the built-in ones above and those loaded from bundles; else null.</summary>
         public static Shader Find(string name)
         {
-            if (string.IsNullOrEmpty(name)) return null;
+            Shader s;
+            lock (known) return name != null && known.TryGetValue(name, out s) ? s : null;
+        }
+        internal static Shader Load(string name)
+        {
             lock (known) { Shader s; if (!known.TryGetValue(name, out s)) known[name] = s = new Shader(name); return s; }
         }
         public static int PropertyToID(string name) { lock (ids) { int i = ids.IndexOf(name); if (i < 0) { ids.Add(name); i = ids.Count - 1; } return i; } }

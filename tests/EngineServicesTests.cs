@@ -65,6 +65,9 @@ public class EngineServicesTests
         XLua.LuaEnv env = ScriptLuaModule.GetLuaEnv();
         Assert.That(env.DoString("return CS_logRecord:DoString('return 1, 2')")[0], Is.EqualTo("\n( 1  2 )"));
         Assert.That((string)env.DoString("return CS_logRecord:DoString('error(\"boom\")')")[0], Does.Contain("boom"));
+        object[] after = env.DoString("local t = { 'p' .. CS_logRecord:DoString(\"error('w')\") } return t[1], 1 + 1");
+        Assert.That((string)after[0], Does.StartWith("p").And.Contain("w"));
+        Assert.That(after[1], Is.EqualTo(2), "the calling chunk goes on");
     }
 
     [Test]

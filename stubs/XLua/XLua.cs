@@ -77,7 +77,9 @@ namespace XLua
         public object[] DoString(string chunk, string chunkName = "chunk", LuaTable env = null)
         {
             Check();
-            DynValue r = Run(() => script.DoString(chunk, env == null ? null : env.table, chunkName));
+            // The chunk runs as a coroutine of its own, so that when it is called while Lua runs
+            // (the console), its error unwinds only its own stack, as a protected call does.
+            DynValue r = Run(() => script.CreateCoroutine(script.LoadString(chunk, env == null ? null : env.table, chunkName)).Coroutine.Resume());
             return ToObjects(r);
         }
         public void Tick() { Check(); }

@@ -101,7 +101,7 @@ public class UpdateTests
     }
 
     [Test]
-    public void ServerDownEndsInLoadErrorAfterTheBackupTry()
+    public void ServerDownEndsInLoadErrorAfterTwoTries()
     {
         cdn.Dispose();
         GameExtResUpdater updater = NewUpdater();

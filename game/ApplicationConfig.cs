@@ -104,6 +104,6 @@ public class ApplicationConfig
     {
         localResList.resNum = resNum;
         localResList.resVersion = resVersion;
-        AppTools.WriteText(LocalResListPath, localResList.WriteToText());
+        MarkLocalResListDirty();
     }
 }

@@ -125,8 +125,6 @@ public class GameContext
     {
         try
         {
-            // Turning this off stops the three-finger debug check in GameEngineModule.OnUpdate.
-            checkDebugMode = false;
             Resources.UnloadUnusedAssets();
             System.GC.Collect();
         }

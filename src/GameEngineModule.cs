@@ -99,7 +99,7 @@ public class GameEngineModule : BaseAppModule
         if ( GameContext.checkDebugMode
             && Input.touchCount == 3)
         {
-            bool continueCheck = false;
+            bool continueCheck = true;
             for (int i = 0; i < 3; ++i)
             {
                 var touch = Input.GetTouch(i);
@@ -114,14 +114,13 @@ public class GameEngineModule : BaseAppModule
                     touchInfo.touchBeginTime = Time.time;
                     touchInfo.touchPos = touch.position;
                     touchInfos.Add(touch.fingerId, touchInfo);
+                    continueCheck = false;
                 }
                 else if (Vector2.Distance(touchInfo.touchPos, touch.position) >= 200f
                     && Time.time - touchInfo.touchBeginTime >= 8)
                 {
                     // A finger qualifies once it is at least 200 pixels from its first position
-                    // and 8 seconds have passed. continueCheck is reassigned on every pass, so its
-                    // value after the loop follows the third touch.
-                    continueCheck = true;
+                    // and 8 seconds have passed; the check goes on only when all three do.
                 }
                 else
                 {
@@ -142,6 +141,11 @@ public class GameEngineModule : BaseAppModule
             	
             }
             
+        }
+        else
+        {
+            // Fingers lifted start the hold anew, even when the platform reuses their ids.
+            touchInfos.Clear();
         }
     }
 

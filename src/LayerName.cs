@@ -13,11 +13,13 @@ public class LayerName
             return 0;
         }
         // Each layer sets its own bit; for example, Default (0) and UI (5) give 1 | 32 = 33. An
-        // unknown name yields layer -1, and C# masks the shift count, so 1 << -1 sets bit 31.
-        int mask = 1 << LayerMask.NameToLayer(layerNames[0]);
-        for (int i = 1; i < layerNames.Length;++i)
+        // unknown name yields layer -1 and sets no bit.
+        int mask = 0;
+        for (int i = 0; i < layerNames.Length;++i)
         {
-            mask |= (1 << LayerMask.NameToLayer(layerNames[i]));
+            int layer = LayerMask.NameToLayer(layerNames[i]);
+            if (layer >= 0)
+                mask |= (1 << layer);
         }
 
         return mask;

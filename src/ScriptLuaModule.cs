@@ -256,8 +256,9 @@ public class ScriptLuaModule : BaseAppModule
             {
                 //可以接收return值了
                 string loaCodeResult = string.Empty;
+                // A chunk that returns nothing gives no array, and the result is "()".
                 object[] resultObjects = _luaEnv.DoString(luaCode);
-                foreach (var item in resultObjects)
+                foreach (var item in resultObjects ?? new object[0])
                 {
                     loaCodeResult += " " + item + " ";
                 }

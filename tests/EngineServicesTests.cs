@@ -41,13 +41,13 @@ public class EngineServicesTests
     }
 
     [Test]
-    public void LayerNamesMapBothWaysAndAnUnknownNameSetsBit31()
+    public void LayerNamesMapBothWaysAndAnUnknownNameSetsNoBit()
     {
         int walkable = LayerName.GetLayer(LayerName.WALKABLE);
         Assert.That(LayerName.GetLayerName(walkable), Is.EqualTo("Walkable"));
         Assert.That(LayerName.GetMask(LayerName.DEFAULT, LayerName.UI), Is.EqualTo(33));
         Assert.That(LayerName.GetLayer("unknown"), Is.EqualTo(-1));
-        Assert.That(LayerName.GetMask(LayerName.DEFAULT, "unknown"), Is.EqualTo(1 | int.MinValue));
+        Assert.That(LayerName.GetMask(LayerName.DEFAULT, "unknown"), Is.EqualTo(1));
         Assert.That(LayerName.GetInvertMask(), Is.EqualTo(-1));
         Assert.That(LayerName.GetLayerName(30), Is.EqualTo(""));
     }
@@ -64,6 +64,7 @@ public class EngineServicesTests
     {
         XLua.LuaEnv env = ScriptLuaModule.GetLuaEnv();
         Assert.That(env.DoString("return CS_logRecord:DoString('return 1, 2')")[0], Is.EqualTo("\n( 1  2 )"));
+        Assert.That(env.DoString("return CS_logRecord:DoString('x = 1')")[0], Is.EqualTo("\n()"), "no return values");
         Assert.That((string)env.DoString("return CS_logRecord:DoString('error(\"boom\")')")[0], Does.Contain("boom"));
         object[] after = env.DoString("local t = { 'p' .. CS_logRecord:DoString(\"error('w')\") } return t[1], 1 + 1");
         Assert.That((string)after[0], Does.StartWith("p").And.Contain("w"));
@@ -100,7 +101,7 @@ public class EngineServicesTests
     public void ThreeFingerHoldAsksAndOkTurnsOnDebugMode()
     {
         PlayerPrefs.DeleteKey("openDebugScreen");
-        GameContext.checkDebugMode = true;
+        GameContext.GC();
         for (int i = 0; i < 3; i++) Input.touches.Add(new Touch { fingerId = i, position = new Vector2(100 * i, 0) });
         Host.Frames(1);
         for (int i = 0; i < 3; i++) Input.touches[i] = new Touch { fingerId = i, position = new Vector2(100 * i, 300) };

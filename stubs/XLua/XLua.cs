@@ -80,7 +80,8 @@ namespace XLua
             // The chunk runs as a coroutine of its own, so that when it is called while Lua runs
             // (the console), its error unwinds only its own stack, as a protected call does.
             DynValue r = Run(() => script.CreateCoroutine(script.LoadString(chunk, env == null ? null : env.table, chunkName)).Coroutine.Resume());
-            return ToObjects(r);
+            // A chunk that returns nothing gives null, as the binding's DoString does.
+            return r == null || r.IsVoid() ? null : ToObjects(r);
         }
         public void Tick() { Check(); }
         public void FullGc() { Check(); GC.Collect(); }

@@ -25,6 +25,7 @@ public class SoundAudio : BaseAudio
     private bool m_isRelease;
     private float speed = 1f;
     private bool m_isLoading;
+    private int m_loadId;
     private GameObject m_parent;
 
     private string soundURL;
@@ -112,8 +113,12 @@ public class SoundAudio : BaseAudio
         m_isRelease = false;
         soundSource.loop = loop;
         soundSource.clip = null;
+        int loadId = ++m_loadId;
         SoundManager.Instance.LoadSound(soundURL, delegate (AudioClip clip)
         {
+            // A load that StopSound or a newer request on this pooled component has overtaken
+            // drops its clip.
+            if (loadId != m_loadId || m_isStop) return;
             m_isLoading = false;
             // A sound released while loading drops the clip, so the released component is not
             // started.

@@ -183,12 +183,14 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
     public void PlayMusic(string musicName, bool loop = true, bool fadeInOut = true)
     {
         // With music disabled, the name is remembered, and setting MuteMusic to false later plays
-        // it.
+        // it unless another track has played since.
         if (!BaseSettings.musicEnabled)
         {
             cacheMusicUrl = musicName;
             return;
         }
+        // A track played now replaces the remembered one.
+        cacheMusicUrl = null;
 
         // The clip is loaded into the cache first because MusicAudio.PlayMusic only reads the
         // cache; if loading fails, this never runs and nothing plays.

@@ -65,6 +65,9 @@ public class SoundTests
     [Test]
     public void PauseMutesAndRefusesEffectsUntilResume()
     {
+        BaseSettings.musicEnabled = false;
+        sound.PlayMusic("bgm2");
+        BaseSettings.musicEnabled = true;
         sound.PlayMusic("bgm1", true, false);
         SoundAudio effect = sound.PlaySound("click", true);
         Host.Frames(3);
@@ -74,6 +77,8 @@ public class SoundTests
         sound.ResumeAudio();
         Assert.That(!Music.mute && !effect.soundSource.mute);
         Assert.That(sound.PlaySound("click"), Is.Not.Null);
+        Host.Seconds(3f);
+        Assert.That(Music.clip.name, Is.EqualTo("bgm1"), "a track asked for while music was off is forgotten once another plays");
     }
 
     [Test]
@@ -86,6 +91,20 @@ public class SoundTests
         Assert.That(BaseSettings.musicVolume, Is.EqualTo(0.2f));
         Assert.That(sound.MusicVolume, Is.EqualTo(0.2f));
         Assert.That(BaseSettings.GetTotalMemory(), Is.EqualTo(SystemInfo.systemMemorySize), "no Java runtime here");
+    }
+
+    [Test]
+    public void AnEffectStoppedOrReusedWhileLoadingPlaysOnlyItsLatestSound()
+    {
+        SoundAudio effect = sound.PlaySound("click");
+        effect.StopSound();
+        Host.Frames(6);
+        Assert.That(effect.soundSource.isPlaying, Is.False, "stopped while its clip loads");
+        effect.Release();
+        sound.PlaySound("music/bgm1").Release();
+        Assert.That(sound.PlaySound("click"), Is.SameAs(effect));
+        Host.Frames(6);
+        Assert.That(effect.soundSource.clip.name, Is.EqualTo("click"), "the earlier load of the reused effect is dropped");
     }
 
     [Test]

@@ -76,6 +76,9 @@ public class GUIScrollRectCenter : MonoBehaviour
                         _childList.Add(_container.GetChild (i).gameObject.transform);
                     }
                 }
+				// With every child inactive there is nothing to centre on.
+				if (_childList.Count == 0)
+					return;
 				float startPos = _scrollView.GetComponent<RectTransform>().rect.width * 0.5f - _childList[0].GetComponent<RectTransform>().sizeDelta.x * 0.5f;
                 _childrenPos.Add (startPos);
                 for(var i=0;i<_childList.Count-1;++i)

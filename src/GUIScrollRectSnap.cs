@@ -93,6 +93,9 @@ public class GUIScrollRectSnap : MonoBehaviour, IDragHandler, IEndDragHandler
                     }
                 }
 
+                // With every child inactive there is nothing to snap to.
+                if (list.Count == 0)
+                    return;
                 Rect rect = _scrollView.GetComponent<RectTransform>().rect;
 
                 var px = rect.width * 0.5f - list[0].GetComponent<RectTransform>().sizeDelta.x * 0.5f;

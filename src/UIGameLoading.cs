@@ -62,8 +62,8 @@ public class UIGameLoading : BaseLoading {
 
     /// <summary>
     /// Registers a loaded background sprite in the next slot of loadingImage's name and sprite
-    /// lists. For example, propsCount 2 becomes 3, both lists are sized to 3, and slot 2 gets the
-    /// sprite and its name.
+    /// lists, and shows it. For example, propsCount 2 becomes 3, both lists are sized to 3, and
+    /// slot 2 gets the sprite and its name.
     /// </summary>
     void OnBGLoadComplete(Texture tex, Sprite sp)
     {
@@ -74,6 +74,7 @@ public class UIGameLoading : BaseLoading {
 
         loadingImage.mSpriteNames[loadingImage.propsCount - 1] = sp.name;
         loadingImage.mSprites[loadingImage.propsCount - 1] = sp;		
+        loadingImage.sprite = sp;
     }
 
     /// <summary>

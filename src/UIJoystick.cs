@@ -179,8 +179,9 @@ public class UIJoyStick : SingletonMonoBehaviour<UIJoyStick>
                         }
                     }
                 }
-                else if (Input.GetTouch(i).phase == TouchPhase.Moved && this.isDrag)
+                else if (Input.GetTouch(i).phase == TouchPhase.Moved && this.isDrag && this.mDragTouchID == Input.GetTouch(i).fingerId)
                 {
+                    // Only the finger that started the drag moves the knob, inside the area or out.
                     if (UIRoot.uiCamera != null)
                     {
                         Vector3 worldPoint = UIRoot.uiCamera.ScreenToWorldPoint(Input.GetTouch(i).position);
@@ -190,11 +191,7 @@ public class UIJoyStick : SingletonMonoBehaviour<UIJoyStick>
                     else
                     {
                         Vector3 pd = this.mJoyStickArea.InverseTransformPoint(Input.GetTouch(i).position);
-
-                        if (this.mJoyStickArea.rect.Contains(pd))
-                        {
-                            this.OnDragDuan(Input.GetTouch(i).position);
-                        }
+                        this.OnDragDuan(Input.GetTouch(i).position);
                     }
                 }
                 else if (this.mDragTouchID == Input.GetTouch(i).fingerId && (Input.GetTouch(i).phase == TouchPhase.Ended || Input.GetTouch(i).phase == TouchPhase.Canceled))
@@ -235,7 +232,8 @@ public class UIJoyStick : SingletonMonoBehaviour<UIJoyStick>
 
 		this.mDragTouchID = touchID;
 
-        this.mFirstPos = UIRoot.uiCamera.WorldToScreenPoint(this.bgTS.position);
+        // Without a UI camera, world positions are screen positions, as Update takes them.
+        this.mFirstPos = UIRoot.uiCamera != null ? UIRoot.uiCamera.WorldToScreenPoint(this.bgTS.position) : this.bgTS.position;
         // Matching z keeps the distance and direction purely planar in screen space.
         mousePos.z = this.mFirstPos.z;
 

@@ -54,6 +54,7 @@ public class UITests
 
         UIGameLoading.Show("Loading {0}%", 0, "bg1");
         Host.Frames(6);
+        Assert.That(loading.bgImageGo.GetComponent<Image>().sprite.name, Is.EqualTo("bg1"), "a newly loaded background shows at once");
         UIGameLoading.Close();
         UIGameLoading.Show("Loading {0}%", 0, "bg1");
         Assert.That(loading.bgImageGo.GetComponent<Image>().sprite.name, Is.EqualTo("bg1"), "a loaded background shows from then on");
@@ -87,6 +88,10 @@ public class UITests
         Transform knob = Prop<Image>(stick, "JoyStickCheck").transform;
         // The stick's background sits at screen (200, 200).
         Touch(TouchPhase.Began, 210, 200);
+        Input.touches[0] = new Touch { fingerId = 1, position = new Vector2(210, 200), phase = TouchPhase.Stationary };
+        Input.touches.Add(new Touch { fingerId = 2, position = new Vector2(900, 600), phase = TouchPhase.Moved });
+        Host.Frames(1);
+        Assert.That(events, Is.EqualTo(new[] { "start" }), "another finger moving elsewhere is not the stick's");
         Touch(TouchPhase.Moved, 200, 500);
         Assert.That(knob.localPosition.y, Is.EqualTo(stick.mRadius).Within(0.01f), "clamped to the radius");
         Assert.That(stick.moveDir.y, Is.EqualTo(1f).Within(0.001f));
@@ -107,6 +112,17 @@ public class UITests
         Assert.That(doubles, Is.EqualTo(1), "two presses within the double-touch time");
         stick.Reset();
         Assert.That(stick.moveDir, Is.EqualTo(Vector2.zero));
+    }
+
+    [Test]
+    public void JoystickWithoutAUiCameraTakesScreenPositionsAndFollowsTheFingerOutOfItsArea()
+    {
+        UIJoyStick stick = Find("Layers/MiddleLayer/JoyStick").AddComponent<UIJoyStick>();
+        UIRoot.uiCamera = null;
+        stick.transform.position = new Vector3(200, 200, 0);
+        Touch(TouchPhase.Began, 210, 200);
+        Touch(TouchPhase.Moved, 200, 500);
+        Assert.That(Prop<Image>(stick, "JoyStickCheck").transform.localPosition.y, Is.EqualTo(stick.mRadius).Within(0.01f));
     }
 
     [Test]
@@ -167,6 +183,8 @@ public class UITests
         snap.GoToIndex(4);
         Host.Seconds(2f);
         Assert.That(scroll.content.anchoredPosition.x, Is.EqualTo(-580).Within(0.01f), "a new child after the others");
+        foreach (Transform item in scroll.content) item.gameObject.SetActive(false);
+        Assert.DoesNotThrow(snap.UpdateChildPos, "no active child");
     }
 
     [Test]
@@ -177,6 +195,8 @@ public class UITests
         center.UpdateChildPos();
         center.GoToIndex(3);
         Assert.That(view.GetComponent<GUIScrollRect>().content.anchoredPosition.x, Is.EqualTo(-360));
+        foreach (Transform item in view.GetComponent<GUIScrollRect>().content) item.gameObject.SetActive(false);
+        Assert.DoesNotThrow(center.UpdateChildPos, "no active child");
     }
 
     [Test]

@@ -33,6 +33,7 @@ public class GUICustomImage : MonoBehaviour
 	public Action OnImageStateChange;    
 
     RawImage mRawImage;
+    Texture2D mTexture;//the last downloaded texture, destroyed when the next replaces it
     string mUrl;
     /// <summary>
     /// 1 downloads url; 0, -1, -2 and any unlisted value download defaultUrl; -3 repeats the check;
@@ -62,8 +63,8 @@ public class GUICustomImage : MonoBehaviour
         {
             mImageState = 100;//查询状态中
             // The query string is appended to checkUrl, giving
-            // checkUrl?url=<url>&client_id=<appID>.
-            string requestUrl = string.Format("?url={0}&client_id={1}", url, appID);
+            // checkUrl?url=<url>&client_id=<appID>, with the url escaped.
+            string requestUrl = string.Format("?url={0}&client_id={1}", Uri.EscapeDataString(url ?? string.Empty), appID);
             requestUrl = checkUrl + requestUrl;
             HttpRequest.Instance.RequestByUrl(requestUrl, OnCheckImageState);
         }
@@ -181,7 +182,9 @@ public class GUICustomImage : MonoBehaviour
             yield return www;
             if (string.IsNullOrEmpty(www.error))
             {
-                mRawImage.texture = www.texture as Texture2D;
+                if (mTexture != null)
+                    Destroy(mTexture);
+                mRawImage.texture = mTexture = www.texture as Texture2D;
                 if (setNativeSize)
                     mRawImage.SetNativeSize();
                 //释放ab包内存

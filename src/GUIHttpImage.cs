@@ -20,6 +20,7 @@ public class GUIHttpImage : MonoBehaviour
    public Action loadComplete;//加载完图片调用的函数
    protected string mUrl;
    TextureLoadInfo loadInfo;
+   Texture2D wwwTexture;//the last http download's texture, which this component destroys
 
     public string url{
         get{return mUrl;}
@@ -52,6 +53,8 @@ public class GUIHttpImage : MonoBehaviour
         }
 
         rawImage.texture = null;       
+        if (wwwTexture != null)
+            Destroy(wwwTexture);
         mUrl = string.Empty;
 		loadComplete = null;
     } 
@@ -68,6 +71,10 @@ public class GUIHttpImage : MonoBehaviour
 			// Only URLs starting with "http:" go to WWW; "https:" does not match that prefix, so
 			// those URLs go to TextureManager.
 			if (url.StartsWith("http:")){
+				// A local load still pending would otherwise answer over the download.
+				if (loadInfo != null)
+					loadInfo.Dispose();
+				loadInfo = null;
 				CoroutineManager.Instance.StartCoroutine(StartWWWLoad(url));
 			}else{
 				LoadLocal();
@@ -79,9 +86,17 @@ public class GUIHttpImage : MonoBehaviour
     {
         WWW www = new WWW(url);
         yield return www;
+        // A download that a newer url, or the component's destruction, has overtaken is dropped.
+        if (url != mUrl)
+        {
+            www.Dispose();
+            yield break;
+        }
         if (string.IsNullOrEmpty(www.error))
         {
-            rawImage.texture = www.texture as Texture2D;
+            if (wwwTexture != null)
+                Destroy(wwwTexture);
+            rawImage.texture = wwwTexture = www.texture as Texture2D;
             rawImage.enabled = true;
             if(setNativeSize)
                 rawImage.SetNativeSize();

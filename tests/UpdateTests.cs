@@ -188,6 +188,15 @@ public class UpdateTests
         image.LoadWWW("http://localhost:18080/images/avatar.png");
         Assert.That(Until(() => image.rawImage.enabled));
         Assert.That(image.rawImage.texture.width, Is.EqualTo(4));
+        Texture first = image.rawImage.texture;
+        image.LoadWWW("ui/textures/none.ab");
+        image.LoadWWW("http://localhost:18080/images/none.png");
+        Thread.Sleep(300);
+        image.LoadWWW("http://localhost:18080/images/default.png");
+        Assert.That(Until(() => image.rawImage.texture.width == 2));
+        Host.Frames(3);
+        Assert.That(image.url, Does.EndWith("default.png"), "loads still pending when a newer one is asked leave it be");
+        Assert.That(first == null, "a replaced download's texture is destroyed");
         image.LoadWWW("http://localhost:18080/images/none.png");
         Assert.That(Until(() => image.url == ""), "a failed url can be asked again");
     }

@@ -63,6 +63,14 @@ public class SceneUnitInfo : MonoBehaviour
 
     void OnDestroy()
     {
+        // The material copies that Refresh took from the renderers go with the unit.
+        if (_Materials != null)
+        {
+            for (int i = 0; i < _Materials.Count; i++)
+            {
+                Destroy(_Materials[i]);
+            }
+        }
         _BodyEffectGOs = null;
         _Materials = null;
         _Renderers = null;

@@ -30,6 +30,8 @@ public class ShaderTextureSetter : MonoBehaviour
     void OnDestroy()
     {
         ReleaseTexture();
+        // The renderer's own material copy taken in Awake goes with the object.
+        Destroy(mMainMaterial);
     }
 
 

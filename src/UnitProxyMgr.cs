@@ -58,6 +58,9 @@ public class UnitProxyMgr : Singleton<UnitProxyMgr>
         mGameObjectPool.Enqueue(go);
         go.SetActive(false);
         go.transform.SetParent(null);
+        // A pooled object that was parented under a scene object has joined that scene, so it is
+        // marked again to survive scene loads.
+        UnityEngine.Object.DontDestroyOnLoad(go);
     }
 
     public void ActiveUnitProxy(BaseUnitProxy proxy)

@@ -214,11 +214,11 @@ public class XPathUtil
     {
         Vector3 fpoint;
         // Rotates fwd about the y axis in stepAngle steps from 0 to 360 degrees and offsets it
-        // from center; with the default 36 that makes 11 tries. The first walkable one is returned
-        // at ground height; otherwise center comes back.
+        // from center by radius; with the default 36 that makes 11 tries. The first walkable one
+        // is returned at ground height; otherwise center comes back.
         for (float dt = 0; dt <= 360; dt += stepAngle)
         {
-            fpoint = center + Quaternion.Euler(0, dt, 0) * fwd;
+            fpoint = center + Quaternion.Euler(0, dt, 0) * fwd * radius;
             if (IsWalkable(fpoint))
             {
                 return GetHitGroundPoint(fpoint);
@@ -383,6 +383,7 @@ public class XPathUtil
                     if (node.dynamicSetCount == 0)
                     {
                         node.walkable = true;
+                        dynamicNotWalkables.Remove(node);
                     }
                 }
             }

@@ -535,7 +535,7 @@ public class XPathfinder : MonoBehaviour
             {
                 nodes.RemoveAt(0);
                 cutNodeCount--;
-                finalEndNode = nodes[nodes.Count - 1];
+                finalEndNode = nodes[0];
             } 
             nodes.Reverse();
 

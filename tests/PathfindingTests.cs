@@ -80,6 +80,7 @@ public class PathfindingTests
         Assert.That(XPathUtil.GetMaxLineWalkable(Vector3.right, West, 4f).x, Is.EqualTo(2.25f).Within(0.001f));
         Assert.That(XPathUtil.GetLineWalkablePoint(Vector3.right, new Vector3(2.6f, 0, 0.25f), 1f).x, Is.InRange(3f, 3.05f));
         Assert.That(XPathUtil.GetLineWalkablePoint(Vector3.right, new Vector3(2.6f, 0, 0.25f), 0.3f).x, Is.EqualTo(float.MaxValue));
+        Assert.That(XPathUtil.FindAroundWalkablePoint(new Vector3(2.75f, 0, 1.25f), Vector3.right, 0.5f).x, Is.EqualTo(3.25f).Within(0.001f), "at the radius");
     }
 
     [Test]

@@ -168,6 +168,9 @@ public class UnitTests
         Assert.That(mat.shader.name, Is.EqualTo("Unit_XRay"));
         info.ReplaceXRayShader(false);
         Assert.That(mat.shader.name, Is.EqualTo("Unit"));
+        Object.Destroy(model);
+        Host.Frames(2);
+        Assert.That(mat == null, "the unit's material copy goes with it");
     }
 
     [Test]

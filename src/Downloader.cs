@@ -155,6 +155,9 @@ public class Downloader
                         // The file is read back after closing, so bytes holds what was written to
                         // disk.
                         downUnit.bytes = FileToBytes(downUnit.writePath);
+                        // Set before the callback, so an error it throws is not taken for a
+                        // failed attempt.
+                        isReturn = true;
                         downloadComplete(true, downUnit);
                     }
                     isReturn = true;
@@ -174,18 +177,24 @@ public class Downloader
             try
             {
                 //关闭流
-                if (fs != null)
+                try
                 {
-                    fs.Flush();
-                    fs.Close();
-                    fs = null;
+                    if (fs != null)
+                    {
+                        fs.Flush();
+                        fs.Close();
+                        fs = null;
+                    }
                 }
-                if (resStream != null)
-                    resStream.Close();
-                if (response != null)
-                    response.Close();
-                if (request != null)
-                    request.Abort();
+                finally
+                {
+                    if (resStream != null)
+                        resStream.Close();
+                    if (response != null)
+                        response.Close();
+                    if (request != null)
+                        request.Abort();
+                }
             }
             catch (System.Exception ex) { }
             finally

@@ -292,8 +292,14 @@ public class GameExtResUpdater : MonoBehaviour
             FileStream stream = (FileStream)result.AsyncState;
             if (stream != null)
             {
-                stream.EndWrite(result);
-				stream.Close();
+                try
+                {
+                    stream.EndWrite(result);
+                }
+                finally
+                {
+                    stream.Close();
+                }
             }		
         }
         catch (System.Exception exception)

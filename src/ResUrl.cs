@@ -110,10 +110,11 @@ public class ResUrl
         if(useBackup && sourceUrl.StartsWith("http://game-cdnres")){
             // Everything after the first ".com" (its index plus 4 characters) is kept and appended
             // to the backup domain from app config, so that value supplies the scheme and host.
-            // With no backup domain configured, the source URL is returned.
+            // With no backup domain configured, or no ".com" in the source, the source URL is
+            // returned.
             int index = sourceUrl.IndexOf(".com") + 4;
             string backupCdnDomain = ApplicationConfig.GetAppConfig("CdnDomainBackup");
-            if (!string.IsNullOrEmpty(backupCdnDomain) && index > 0)
+            if (!string.IsNullOrEmpty(backupCdnDomain) && index > 3)
             {
                 string backupCdnUrl = sourceUrl.Substring(index);
                 return backupCdnDomain + backupCdnUrl;

@@ -116,13 +116,11 @@ public class SoundAudio : BaseAudio
         int loadId = ++m_loadId;
         SoundManager.Instance.LoadSound(soundURL, delegate (AudioClip clip)
         {
-            // A load that StopSound or a newer request on this pooled component has overtaken
-            // drops its clip.
-            if (loadId != m_loadId || m_isStop) return;
+            // A load that a newer request on this pooled component has overtaken drops its clip.
+            if (loadId != m_loadId) return;
             m_isLoading = false;
-            // A sound released while loading drops the clip, so the released component is not
-            // started.
-            if (m_isRelease) return;
+            // A sound stopped or released while loading drops the clip, so it is not started.
+            if (m_isRelease || m_isStop) return;
             soundSource.volume = soundVolume;
             soundSource.clip = clip;
             // Pitch is clamped to 0..3 here, so a speed of 5 plays at 3; the Speed setter does not

@@ -34,7 +34,7 @@ public class ArrowAnim : MonoBehaviour
             {
                 this._timer = 0;
             }
-            float fraction = (float)this._timer / (float)this._dragTime;
+            float fraction = this._timer / this._dragTime;
             this._tran.localPosition = this._startPos + fraction * (this._endPos - this._startPos);
             this._timer = this._timer + this._speed;
         }

@@ -42,7 +42,7 @@ public class CombatUnitProxy : MoveUnitProxy
         base.Reset();
         // The motion control exists only after the first BeginMotion, so Reset has nothing to do
         // before then.
-        if (mMotionControl != null == true)
+        if (mMotionControl != null)
         {
             mMotionControl.Reset();
         }

@@ -184,7 +184,7 @@ public class GUICustomImage : MonoBehaviour
             {
                 if (mTexture != null)
                     Destroy(mTexture);
-                mRawImage.texture = mTexture = www.texture as Texture2D;
+                mRawImage.texture = mTexture = www.texture;
                 if (setNativeSize)
                     mRawImage.SetNativeSize();
                 //释放ab包内存

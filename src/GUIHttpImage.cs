@@ -96,7 +96,7 @@ public class GUIHttpImage : MonoBehaviour
         {
             if (wwwTexture != null)
                 Destroy(wwwTexture);
-            rawImage.texture = wwwTexture = www.texture as Texture2D;
+            rawImage.texture = wwwTexture = www.texture;
             rawImage.enabled = true;
             if(setNativeSize)
                 rawImage.SetNativeSize();

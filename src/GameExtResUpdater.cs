@@ -333,10 +333,9 @@ public class GameExtResUpdater : MonoBehaviour
         var url =  string.Format("{0}/{1}",ApplicationConfig.cdnResPatchUrl, resFileName);
 		BaseLogger.Debug("ResList下载地址:{0}", url);
         progress = 0;
-        UIAlert.CloseHandler closeHander = null;
         // The handler is invoked directly with OK below, so the list download starts at once and
         // the Quit branch isn't taken from this call.
-        closeHander = new UIAlert.CloseHandler((int flag, object args, bool isOn) =>
+        UIAlert.CloseHandler closeHandler = (int flag, object args, bool isOn) =>
         {
             if (flag == UIAlert.OK)
             {
@@ -400,8 +399,8 @@ public class GameExtResUpdater : MonoBehaviour
             {
                 Application.Quit();
             }
-        });
-        closeHander(UIAlert.OK, null, false);
+        };
+        closeHandler(UIAlert.OK, null, false);
 
         while (!isUpdated)
 		{
@@ -489,8 +488,7 @@ public class GameExtResUpdater : MonoBehaviour
             // Cleared for each file; only a cancel set during this file's wait ends the loop.
             mDownloadCancel = false;
 
-            UIAlert.CloseHandler closeHander = null;
-            closeHander = new UIAlert.CloseHandler((int flag, object args, bool isOn) =>
+            UIAlert.CloseHandler closeHandler = (int flag, object args, bool isOn) =>
             {
                 if (flag == UIAlert.OK)
                 {
@@ -539,10 +537,10 @@ public class GameExtResUpdater : MonoBehaviour
                     //取消更新
                     mDownloadCancel = true;
                 }
-            });
+            };
 
             // Called straight away with OK, so each file starts without user input.
-            closeHander(UIAlert.OK, null, false);
+            closeHandler(UIAlert.OK, null, false);
 
             while (!isTheFileUpdated)
             {
@@ -585,8 +583,7 @@ public class GameExtResUpdater : MonoBehaviour
 		mAsyncError = string.Empty;
 
 		byte[] fileContent = null;
-        string downloadUrl = string.Empty;
-		downloadUrl = ApplicationConfig.cdnResPatchUrl + "/" + filePath;
+		string downloadUrl = ApplicationConfig.cdnResPatchUrl + "/" + filePath;
 		downloadUrl = ApplicationConfig.ModifyUrl(downloadUrl, mResList.GetVersion(filePath));
 
 		// Yielding on the started coroutine waits for the download to end before the state loop
@@ -679,8 +676,7 @@ public class GameExtResUpdater : MonoBehaviour
         string APMError = string.Empty;
         string ErrorText = string.Empty;
         Downloader.DownloadUnit downInfo;
-        string downloadUrl = string.Empty;
-        downloadUrl = ApplicationConfig.cdnResPatchUrl + "/" + filePath;
+        string downloadUrl = ApplicationConfig.cdnResPatchUrl + "/" + filePath;
         downloadUrl = ApplicationConfig.ModifyUrl(downloadUrl, mResList.GetVersion(filePath));
         // The local entry is dropped before the fetch, and the list marked dirty; it comes back
         // only through AddLocalItem in DownloadResItems after a verified download.

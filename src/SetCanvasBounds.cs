@@ -19,17 +19,7 @@ public class SetCanvasBounds : MonoBehaviour
     /// </summary>
     Rect GetSafeArea()
     {
-        var x = 0.0f;
-        var y = 0.0f;
-        var w = 0.0f;
-        var h = 0.0f;
-        x =  0.0f;
-        y =  0.0f;
-        w = (float)Screen.width;
-        h = (float)Screen.height;
-        
-
-        return new Rect(x, y, w, h);
+        return new Rect(0, 0, Screen.width, Screen.height);
     }
 
     void Start()

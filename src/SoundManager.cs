@@ -138,7 +138,7 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
         // Pool empty: a new child is created, and its Awake adds the AudioSource.
         GameObject newObj = new GameObject("sound");
         newObj.transform.SetParent(gameObject.transform);
-        SoundAudio soundEntity = newObj.AddComponent(typeof(SoundAudio)) as SoundAudio;
+        SoundAudio soundEntity = newObj.AddComponent<SoundAudio>();
         soundUseed.Add(soundEntity);
         return soundEntity;
     }

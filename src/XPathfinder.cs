@@ -128,8 +128,7 @@ public class XPathfinder : MonoBehaviour
         {
             // If everything's ok, we return the
             // node in the map array [x, z]
-            XNode n = nodes[x, z];
-            return n;
+            return nodes[x, z];
         }
     } 
 
@@ -147,8 +146,8 @@ public class XPathfinder : MonoBehaviour
         int endX = (int)MapEndPosition.x; // set ending (x) point
         int endZ = (int)MapEndPosition.y; // set ending (z) point
  
-        int xDistance = (int)(endX - starX); // calculate x distance to be covered
-        int zDistance = (int)(endZ - starZ); // calculate z distance to be covered
+        int xDistance = endX - starX; // calculate x distance to be covered
+        int zDistance = endZ - starZ; // calculate z distance to be covered
 
         // Example: start 0 and end 100 with Tilesize 0.5 gives 200 columns; a remainder shorter
         // than one tile is dropped by the int cast.
@@ -650,8 +649,7 @@ public class XPathfinder : MonoBehaviour
         }
         else
         {
-            XNode n = Map[x, z];
-            return n;
+            return Map[x, z];
         }
     }
 

@@ -71,7 +71,7 @@ public class ExtDownloader
                     }
                     catch (Exception e)
                     {
-                        GLogger.Error("GameDownloader onDownloadProgress call error ({0})({1})", urlToDown, e.Message);
+                        GLogger.Error("ExtDownloader onDownloadProgress call error ({0})({1})", urlToDown, e.Message);
                     }
                 }
 

@@ -193,7 +193,7 @@ public class GUIScrollRectSnap : MonoBehaviour, IDragHandler, IEndDragHandler
     private float FindClosestPos(float currentPos)
     {
         var child      = 0;
-        float       distance   = 0;
+        float       closestPos = 0;
         var minDistance = float.PositiveInfinity;
 
         // The strict less-than keeps the earlier child on a tie. With an empty list the loop is
@@ -205,7 +205,7 @@ public class GUIScrollRectSnap : MonoBehaviour, IDragHandler, IEndDragHandler
             if (distanceAbs < minDistance)
             {
                 minDistance = distanceAbs;
-                distance = childPos;
+                closestPos = childPos;
                 child = i;
             }
         }
@@ -213,7 +213,7 @@ public class GUIScrollRectSnap : MonoBehaviour, IDragHandler, IEndDragHandler
         GameObject go = _container.GetChild(child).gameObject;
         if (onCenter != null) onCenter(child);
         currentIndex = child;
-        return distance;
+        return closestPos;
     }
 
     //增加回调

@@ -158,7 +158,7 @@ public class GameContext
         {
             if (delArr[i].Equals(osr))
             {
-                BaseLogger.Warning("ScreenResizeHelper AddCallback duplicate ({0})", osr);
+                BaseLogger.Warning("GameContext AddCallback duplicate ({0})", osr);
                 return;
             }
         }

@@ -255,16 +255,16 @@ public class ScriptLuaModule : BaseAppModule
             try
             {
                 //可以接收return值了
-                string loaCodeResult = string.Empty;
+                string luaCodeResult = string.Empty;
                 // A chunk that returns nothing gives no array, and the result is "()".
                 object[] resultObjects = _luaEnv.DoString(luaCode);
                 foreach (var item in resultObjects ?? new object[0])
                 {
-                    loaCodeResult += " " + item + " ";
+                    luaCodeResult += " " + item + " ";
                 }
                 // Return values are space-padded inside parentheses, so "return 1, 2" yields "( 1
                 // 2 )".
-                result += "(" + loaCodeResult + ")";
+                result += "(" + luaCodeResult + ")";
             }
             catch (Exception e)
             {

@@ -109,11 +109,11 @@ public class ShaderGlobalSetter : MonoBehaviour
         // A duplicate setter without a ProceduralFog gets one, seeded with the current
         // RenderSettings fog color, density, start and end; the first instance never gets one
         // added here.
-        ProceduralFog component = base.GetComponent<ProceduralFog>();
-        if ((component == null) && (Instance != null))
+        ProceduralFog fog = base.GetComponent<ProceduralFog>();
+        if ((fog == null) && (Instance != null))
         {
-            component = base.gameObject.AddComponent<ProceduralFog>();
-            component.SetEyeFogParams(RenderSettings.fogColor, RenderSettings.fogDensity, RenderSettings.fogStartDistance, RenderSettings.fogEndDistance);
+            fog = base.gameObject.AddComponent<ProceduralFog>();
+            fog.SetEyeFogParams(RenderSettings.fogColor, RenderSettings.fogDensity, RenderSettings.fogStartDistance, RenderSettings.fogEndDistance);
         }
         if (Instance != null)
         {
@@ -283,25 +283,25 @@ public class ShaderGlobalSetter : MonoBehaviour
     }
     private void ApplyMainLightSettings()
     {
-        GameObject gameObject = GameObject.FindGameObjectWithTag("MainLight");
+        GameObject lightObject = GameObject.FindGameObjectWithTag("MainLight");
         // Without a tagged object, the direction stays Vector3.one, which is unnormalized with a
         // length of about 1.73.
         Vector3 lightDir = Vector3.one;
         Light light = null;
-        if (gameObject != null)
+        if (lightObject != null)
         {
             // Negating the forward vector gives the direction from a surface toward the light.
-            lightDir = -Vector3.Normalize(gameObject.transform.forward);
+            lightDir = -Vector3.Normalize(lightObject.transform.forward);
             // A tagged object without a Light still sets the direction, but color and intensity
             // keep their defaults of white and 1.
-            light = gameObject.GetComponent<Light>();
+            light = lightObject.GetComponent<Light>();
             if (light == null)
             {
                 _mainLightFwd = new Vector3(-0.5f, -1, 0.5f);
             }
             else
             {
-                _mainLightFwd = gameObject.transform.forward;
+                _mainLightFwd = lightObject.transform.forward;
             }
         }
         else
@@ -332,13 +332,13 @@ public class ShaderGlobalSetter : MonoBehaviour
     /// </summary>
     private void ApplyFillLightSettings()
     {
-        GameObject gameObject = GameObject.FindGameObjectWithTag("FillLight");
+        GameObject lightObject = GameObject.FindGameObjectWithTag("FillLight");
         Vector3 lightDir = Vector3.one;
         Light light = null;
-        if (gameObject != null)
+        if (lightObject != null)
         {
-            lightDir = -Vector3.Normalize(gameObject.transform.forward);
-            light = gameObject.GetComponent<Light>();
+            lightDir = -Vector3.Normalize(lightObject.transform.forward);
+            light = lightObject.GetComponent<Light>();
         }
         Vector4 dirBG = new Vector4(lightDir.x, lightDir.y, lightDir.z, 1);
         Shader.SetGlobalVector(g_WorldFillLightPos, dirBG);

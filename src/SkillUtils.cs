@@ -71,7 +71,7 @@ public class SkillUtils
     public static List<Vector3> DrawCircle(Vector3 start, int numSegments, float radius)
     {
         _posList.Clear();
-        float pi = Mathf.PI * 2 / numSegments;
+        float step = Mathf.PI * 2 / numSegments;
         float theta = 0f;
 
         // numSegments + 1 points are made so the last repeats the first angle and closes the ring;
@@ -81,7 +81,7 @@ public class SkillUtils
             float x = start.x + radius * Mathf.Cos(theta);
             float z = start.z + radius * Mathf.Sin(theta);
             _posList.Add(new Vector3(x, start.y, z));
-            theta += pi;
+            theta += step;
         }
         return _posList;
     }

@@ -182,17 +182,7 @@ public class UIJoyStick : SingletonMonoBehaviour<UIJoyStick>
                 else if (Input.GetTouch(i).phase == TouchPhase.Moved && this.isDrag && this.mDragTouchID == Input.GetTouch(i).fingerId)
                 {
                     // Only the finger that started the drag moves the knob, inside the area or out.
-                    if (UIRoot.uiCamera != null)
-                    {
-                        Vector3 worldPoint = UIRoot.uiCamera.ScreenToWorldPoint(Input.GetTouch(i).position);
-                        Vector3 pd = this.mJoyStickArea.InverseTransformPoint(worldPoint);
-                        this.OnDragDuan(Input.GetTouch(i).position);
-                    }
-                    else
-                    {
-                        Vector3 pd = this.mJoyStickArea.InverseTransformPoint(Input.GetTouch(i).position);
-                        this.OnDragDuan(Input.GetTouch(i).position);
-                    }
+                    this.OnDrag(Input.GetTouch(i).position);
                 }
                 else if (this.mDragTouchID == Input.GetTouch(i).fingerId && (Input.GetTouch(i).phase == TouchPhase.Ended || Input.GetTouch(i).phase == TouchPhase.Canceled))
                 {
@@ -291,7 +281,7 @@ public class UIJoyStick : SingletonMonoBehaviour<UIJoyStick>
         this.alpha.alpha = 0.3f;
     }
 
-    void OnDragDuan(Vector3 DragPos)
+    void OnDrag(Vector3 DragPos)
     {
         DragPos.z = this.mFirstPos.z;
 

@@ -130,12 +130,11 @@ public class XPathUtil
     {
         // The ray starts 2000 above the point and runs 2500 down, so it finds colliders up to 500
         // below the point, on the Walkable and Default layers only.
-        Vector3 dir = new Vector3(hitPoint.x, hitPoint.y + 2000, hitPoint.z);
-        Vector3 dir2 = Vector3.down;
+        Vector3 origin = new Vector3(hitPoint.x, hitPoint.y + 2000, hitPoint.z);
         RaycastHit hitInfo;
         int layer = 1 << LayerMask.NameToLayer("Walkable") | 1 << LayerMask.NameToLayer("Default");
         float dist = 2500;
-        if (Physics.Raycast(dir, dir2, out hitInfo, dist, layer))
+        if (Physics.Raycast(origin, Vector3.down, out hitInfo, dist, layer))
         {
             return hitInfo.collider.gameObject;
         }
@@ -216,9 +215,9 @@ public class XPathUtil
         // Rotates fwd about the y axis in stepAngle steps from 0 to 360 degrees and offsets it
         // from center by radius; with the default 36 that makes 11 tries. The first walkable one
         // is returned at ground height; otherwise center comes back.
-        for (float dt = 0; dt <= 360; dt += stepAngle)
+        for (float angle = 0; angle <= 360; angle += stepAngle)
         {
-            fpoint = center + Quaternion.Euler(0, dt, 0) * fwd * radius;
+            fpoint = center + Quaternion.Euler(0, angle, 0) * fwd * radius;
             if (IsWalkable(fpoint))
             {
                 return GetHitGroundPoint(fpoint);

@@ -56,13 +56,13 @@ public class GUIAltasIcon : MonoBehaviour
                 }
                 else
                 {
-                    LoadAssest();
+                    LoadBundle();
                 }
             }                                    
         }        
     }
 
-    private void LoadAssest()
+    private void LoadBundle()
     {       
         // Each call made while the bundle is still absent starts another load; completion reads
         // _spName, so only the most recently requested sprite is shown.

@@ -185,11 +185,11 @@ public class GameContext
         // Polled every frame from GameEngineModule.OnUpdate. Callbacks fire once per change, after
         // the cache is updated, so they read the new width and height.
         int tempWidth = Screen.width;
-        int tempHight = Screen.height;
-        if (tempWidth != _width || tempHight != _height)
+        int tempHeight = Screen.height;
+        if (tempWidth != _width || tempHeight != _height)
         {
             _width = tempWidth;
-            _height = tempHight;
+            _height = tempHeight;
             if (_onScreenResize != null)
             {
                 _onScreenResize();

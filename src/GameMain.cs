@@ -82,8 +82,8 @@ public class GameMain : MonoBehaviour
         yield return SingletonMonoBehaviour<LoaderManager>.Instance.Initialize();
         GLogger.Info("初始化AssetBundleManifest完成");
         GameContext.SendNPlayerLog(5, string.Empty);
-        LoadTaskItem mCurrentLoadTask = SingletonMonoBehaviour<LoaderManager>.Instance.Load(ResUrl.UIRootPath, OnGameBaseViewLoaded);
-        mCurrentLoadTask.OnAssetLoadProgress += OnLoadRootUIProgress;
+        LoadTaskItem loadTask = SingletonMonoBehaviour<LoaderManager>.Instance.Load(ResUrl.UIRootPath, OnGameBaseViewLoaded);
+        loadTask.OnAssetLoadProgress += OnLoadRootUIProgress;
     }
 
     void OnLoadRootUIProgress(float p)

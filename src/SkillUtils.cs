@@ -106,16 +106,16 @@ public class SkillUtils
         {
             forward *= -1;
         }
-        float leftRangle = forward - (angle * 0.5f);
-        float rightRangle = forward + (angle * 0.5f);
+        float leftAngle = forward - (angle * 0.5f);
+        float rightAngle = forward + (angle * 0.5f);
         Vector3 forwardDir = new Vector3(radius, 0, 0);
 
         //按每10度生成一个顶点
-        float everyRangle = 10;
+        float everyAngle = 10;
         // Arc points step 10 degrees from the left edge. For example, a 60 degree sector around +Z
         // runs from -120 to -60 and gives 7 arc points, with the center at both ends of the list.
         // A span that is not a multiple of 10 stops short of the right edge.
-        for (float a = leftRangle; a <= rightRangle; a += everyRangle)
+        for (float a = leftAngle; a <= rightAngle; a += everyAngle)
         {
             qua.eulerAngles = new Vector3(0, a, 0);
             Vector3 pos = qua * forwardDir + start;

@@ -24,15 +24,15 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
     private MusicAudio musicAudio;
     private bool _muteSound;
     /// <summary>
-    /// Cap on SoundAudio components in use; PlaySound returns null once soundUseed holds this many.
+    /// Cap on SoundAudio components in use; PlaySound returns null once soundUsed holds this many.
     /// </summary>
     private uint maxSoundCount = 10;
     /// <summary>
-    /// Idle components with disabled sources live here, and handed-out ones live in soundUseed;
+    /// Idle components with disabled sources live here, and handed-out ones live in soundUsed;
     /// GetSoundAudio and DestorySound move a component between the two lists.
     /// </summary>
     private List<SoundAudio> soundSourcePool;
-    private List<SoundAudio> soundUseed;
+    private List<SoundAudio> soundUsed;
     /// <summary>
     /// Clip cache keyed by bundle URL; LoadSound fills it when cache is true, and ReleaseSounds
     /// empties it.
@@ -61,7 +61,7 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
         // and back.
         mDefaultAudioListener = gameObject.AddComponent<AudioListener>();
         soundSourcePool = new List<SoundAudio>();
-        soundUseed = new List<SoundAudio>();
+        soundUsed = new List<SoundAudio>();
         soundResources = new Dictionary<string, AudioClip>();
         CreateMusicGameObject();
         CreateSoundGameObject();
@@ -132,23 +132,23 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
             // Pooled sources were disabled by DestorySound and must be re-enabled before use.
             go.soundSource.enabled = true;
             soundSourcePool.RemoveAt(0);
-            soundUseed.Add(go);
+            soundUsed.Add(go);
             return go;
         }
         // Pool empty: a new child is created, and its Awake adds the AudioSource.
         GameObject newObj = new GameObject("sound");
         newObj.transform.SetParent(gameObject.transform);
         SoundAudio soundEntity = newObj.AddComponent<SoundAudio>();
-        soundUseed.Add(soundEntity);
+        soundUsed.Add(soundEntity);
         return soundEntity;
     }
 
     public void DestorySound(SoundAudio soundEntity)
     {
         // Calling this twice for one component still leaves it in the pool only once.
-        if (soundUseed.Contains(soundEntity))
+        if (soundUsed.Contains(soundEntity))
         {
-            soundUseed.Remove(soundEntity);
+            soundUsed.Remove(soundEntity);
         }
         soundEntity.soundSource.clip = null;
         soundEntity.soundSource.enabled = false;
@@ -273,7 +273,7 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
         }
         if (_muteSound)
             return null;
-        if (soundUseed.Count >= maxSoundCount)
+        if (soundUsed.Count >= maxSoundCount)
         {
             return null;
         }
@@ -350,11 +350,11 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
                 _soundVolume = value;
                 // Writes the new value directly to each in-use source, without per-sound
                 // attenuation.
-                int Leng = soundUseed.Count;
+                int Leng = soundUsed.Count;
                 SoundAudio soundEntity;
                 for (int i = 0; i < Leng; i++)
                 {
-                    soundEntity = soundUseed[i];
+                    soundEntity = soundUsed[i];
                     soundEntity.soundSource.volume = _soundVolume;
                 }
             }
@@ -388,11 +388,11 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
             // Only in-use sources are muted; PlaySound refuses new sounds while muted, and
             // DestorySound unmutes sources returning to the pool.
             _muteSound = value;
-            int Leng = soundUseed.Count;
+            int Leng = soundUsed.Count;
             SoundAudio soundEntity;
             for (int i = 0; i < Leng; i++)
             {
-                soundEntity = soundUseed[i];
+                soundEntity = soundUsed[i];
                 soundEntity.soundSource.mute = _muteSound;
             }
         }

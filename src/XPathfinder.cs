@@ -141,13 +141,13 @@ public class XPathfinder : MonoBehaviour
     /// </summary>
     public void CreateDataByRaycast()
     {
-        int starX = (int)MapStartPosition.x; // set starting (x) point
-        int starZ = (int)MapStartPosition.y; // set starting (z) point
+        int startX = (int)MapStartPosition.x; // set starting (x) point
+        int startZ = (int)MapStartPosition.y; // set starting (z) point
         int endX = (int)MapEndPosition.x; // set ending (x) point
         int endZ = (int)MapEndPosition.y; // set ending (z) point
  
-        int xDistance = endX - starX; // calculate x distance to be covered
-        int zDistance = endZ - starZ; // calculate z distance to be covered
+        int xDistance = endX - startX; // calculate x distance to be covered
+        int zDistance = endZ - startZ; // calculate z distance to be covered
 
         // Example: start 0 and end 100 with Tilesize 0.5 gives 200 columns; a remainder shorter
         // than one tile is dropped by the int cast.
@@ -167,8 +167,8 @@ public class XPathfinder : MonoBehaviour
             for (int x = 0; x < xSize; x++)
             {
                 // center of the tile
-                float xPos = starX + (x * Tilesize) + (Tilesize / 2);
-                float zPos = starZ + (z * Tilesize) + (Tilesize / 2);
+                float xPos = startX + (x * Tilesize) + (Tilesize / 2);
+                float zPos = startZ + (z * Tilesize) + (Tilesize / 2);
                 // Row-major ID: with xSize 200, tile (3, 2) gets 2 * 200 + 3 = 403, the same
                 // layout ImportData uses to index tiles and heights.
                 int id = (z * xSize) + x;
@@ -265,8 +265,8 @@ public class XPathfinder : MonoBehaviour
     {
         MapStartPosition.x = astarData.offsetx;
         MapStartPosition.y = astarData.offsetz;    
-        int starX = (int)MapStartPosition.x; // set starting (x) point
-        int starZ = (int)MapStartPosition.y; // set starting (z) point
+        int startX = (int)MapStartPosition.x; // set starting (x) point
+        int startZ = (int)MapStartPosition.y; // set starting (z) point
         int xSize = astarData.width; // calculate number of columns
         int zSize = astarData.height; // calculate number of rows
         MapEndPosition.x = astarData.offsetx + xSize * Tilesize;
@@ -290,8 +290,8 @@ public class XPathfinder : MonoBehaviour
             {
                 for (int x = 0; x < xSize; x++)
                 {
-                    float xPos = starX + (x * Tilesize) + (Tilesize / 2);
-                    float zPos = starZ + (z * Tilesize) + (Tilesize / 2);
+                    float xPos = startX + (x * Tilesize) + (Tilesize / 2);
+                    float zPos = startZ + (z * Tilesize) + (Tilesize / 2);
                     int id = (z * xSize) + x;
 
                     float height = astarData.heights[id];
